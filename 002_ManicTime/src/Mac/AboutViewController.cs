@@ -5,6 +5,7 @@ using System.Threading;
 using AppKit;
 using Foundation;
 using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.Cloud;
 using ManicTime.Mac.ConfigurationWizard;

@@ -3,6 +3,7 @@ using AppKit;
 using Foundation;
 using ManicTime.Client;
 using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Web;
 using ManicTime.Mac.ConfigurationWizard;

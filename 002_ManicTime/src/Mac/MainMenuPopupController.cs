@@ -20,7 +20,7 @@ using ManicTime.Client.Synchronization;
 using ManicTime.Client.Tracker.ScheduledTracking;
 using ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualOffTheRecord;
 using ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.TimeLimitedOffTheRecord;
-using ManicTime.Client.Tracker.VersionCheck;
+using ManicTime.Mac.StartupServices.VersionCheck;
 using ManicTime.Mac.AssistiveView;
 using ManicTime.Mac.ConfigurationWizard;
 
@@ -173,7 +173,7 @@ namespace ManicTime.Mac
             // the change. Every appearance creates a new pair of subscriptions, which
             // ViewWillDisappear must dispose.
             _offTheRecordChangedSubscription = _offTheRecordStateUpdater.Observe().ObserveOn(Schedulers.TaskPool).SafeSubscribe(OnOffTheRecordChanged);
-            _versionUpdateAvailabilitySubscription = _versionChecker.ObserveVersionUpdateAvailability().ObserveOn(Schedulers.TaskPool).SafeSubscribe(RefreshVersionUpdateAvailable);
+            _versionUpdateAvailabilitySubscription = _versionChecker.ObserveVersionUpdateAvailability().Select(u => u.VersionDetails).ObserveOn(Schedulers.TaskPool).SafeSubscribe(RefreshVersionUpdateAvailable);
             // UpdateLicenseState picks OffTheRecord or Running from whatever
             // menuItemOffTheRecordState holds at this moment.
             UpdateLicenseState(_observableLicenseStatus.LicenseStatus);

@@ -358,6 +358,8 @@ namespace ManicTime.Mac.ConfigurationWizard
             // The next view is activated outside the lock. It can ask to keep the positive button
             // disabled through this callback.
             bool overrideNextStepCommand = false;
+            if (nextView is IConfigurationViewCommandInvoker invoker)
+                invoker.SetInvokeCommands(v => InvokeOnMainThread(() => SetRefreshing(v)), ref _onCancelTaskHandler, c => InvokeOnMainThread(() => c(btnPositive)), c => InvokeOnMainThread(() => c(btnNegative)));
 
             await nextView.OnActivatedAsync(
                 overrideNextStepCommand: _ => overrideNextStepCommand = true).ConfigureAwait(false);

@@ -24,7 +24,7 @@ public class ErrorService
         _errorCodeResourceCache = errorCodeResourceCache;
     }
 
-    public void ShowError(Exception exception, bool closeOnExit)
+    public void ShowError(Exception exception, bool closeOnExit = false)
     {
         // Check whether this is a known error code
         var exceptionInfo = Oblatix.ManicTime.Shared.ExceptionInfo.Create(exception);

@@ -244,8 +244,8 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
                     InvokeOnMainThread(() =>
                     {
                         View.Window.ShowConfirmBox(
-                            "There was an error configuring your cloud subscription. Please login again.",  
                             "Connection failed",
+                            "There was an error configuring your cloud subscription. Please login again.",  
                             a =>
                             {
                                 // Index 0 is "Cancel", the first entry in the button array.

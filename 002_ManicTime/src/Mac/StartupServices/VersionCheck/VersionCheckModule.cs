@@ -8,5 +8,6 @@ internal class VersionCheckModule : Module
         builder
             .RegisterType<VersionChecker>()
             .SingleInstance();
+        builder.RegisterType<VersionCheckService>().As<Oblatix.ManicTime.Shared.StartupServices.IStartupService>().SingleInstance();
     }
 }

@@ -1,0 +1,17 @@
+using AppKit;
+using Foundation;
+
+namespace ManicTime.Mac;
+
+/// <summary>
+/// The preferences window; the window holds no settings yet.
+/// </summary>
+[Register("PreferencesViewController")]
+public class PreferencesViewController : NSWindowController
+{
+    public PreferencesViewController() : base("PreferencesView")
+    {
+    }
+
+    public new PreferencesView Window => (PreferencesView)base.Window;
+}
