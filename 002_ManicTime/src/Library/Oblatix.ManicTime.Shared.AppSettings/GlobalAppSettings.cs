@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 using Oblatix.ManicTime.Shared.Helpers;
@@ -90,7 +91,8 @@ public class GlobalAppSettings
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
             var temp = path + ".tmp";
-            await File.WriteAllTextAsync(temp, user.ToString()).ConfigureAwait(false);
+            await File.WriteAllTextAsync(temp, user.Root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }))
+                .ConfigureAwait(false);
             IOHelper.PerformIOActionWithRetry(() => File.Move(temp, path, true));
         }
         lock (_userLock)
@@ -120,13 +122,21 @@ public class GlobalAppSettings
             if (locked.Any(l => l == path || path.StartsWith(l + ".")))
                 continue;
             var forbid = layer["_" + key + "AllowOverride"]?.ToString() == "forbid";
-            if (value is JsonObject obj && target[key] is JsonObject targetObj)
+            // Objects are merged key by key, so the markers inside them apply.
+            var replacesLocked = locked.Any(l => l.StartsWith(path + "."));
+            if (value is JsonObject obj)
             {
+                if (target[key] is not JsonObject targetObj)
+                {
+                    if (replacesLocked)
+                        continue;
+                    target[key] = targetObj = new JsonObject();
+                }
                 MergeObject(targetObj, obj, path + ".", lockAll, locked);
             }
             else
             {
-                if (locked.Any(l => l.StartsWith(path + ".")))
+                if (replacesLocked)
                     continue;
                 target[key] = value?.DeepClone();
                 forbid |= lockAll;
