@@ -3,7 +3,13 @@ namespace Foundation;
 
 public class NSString : NSObject
 {
-    public NSString(string value) => Value = value;
+    public NSString(string value)
+    {
+        Value = value;
+        BridgeTo(CoreFoundationObjects.CreateString(value));
+    }
+
+    ~NSString() => Dispose(false);
 
     public string Value { get; }
 
@@ -16,6 +22,14 @@ public class NSString : NSObject
     public override bool Equals(object? obj) => obj is NSString other && other.Value == Value;
 
     public override int GetHashCode() => Value.GetHashCode();
+
+    protected override void Dispose(bool disposing)
+    {
+        var cf = (nint)Handle;
+        base.Dispose(disposing);
+        if (cf != 0)
+            CoreFoundationObjects.CFRelease(cf);
+    }
 }
 
 public class NSNumber : NSObject
