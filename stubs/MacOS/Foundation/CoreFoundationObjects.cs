@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using System.Text;
+using ObjCRuntime;
 
 namespace Foundation;
 
@@ -24,6 +25,8 @@ internal static partial class CoreFoundationObjects
 
     internal static NSObject? Read(nint cf)
     {
+        if (Runtime.IsManagedHandle(cf))
+            return null;
         var type = CFGetTypeID(cf);
         if (type == CFStringGetTypeID())
             return new NSString(ReadString(cf));

@@ -1,4 +1,4 @@
-// Stand-in: registers an object under a native Core Foundation handle (see NSObject.BridgeTo).
+// Stand-in: the registry's side of toll-free bridging (see NSObject.BridgeTo).
 using Foundation;
 
 namespace ObjCRuntime;
@@ -6,4 +6,9 @@ namespace ObjCRuntime;
 public static partial class Runtime
 {
     internal static void Register(NSObject obj, nint handle) => Objects[handle] = new WeakReference<NSObject>(obj);
+
+    /// <summary>
+    /// A handle this registry gave out (perhaps of an object since gone): never a Core Foundation object.
+    /// </summary>
+    internal static bool IsManagedHandle(nint handle) => handle > 0 && handle <= Interlocked.Read(ref _lastHandle);
 }
