@@ -5,9 +5,7 @@ namespace CoreFoundation;
 
 public class CFString
 {
-    /// <summary>
-    /// The text of a native CFString; the caller keeps its reference.
-    /// </summary>
+    // The caller keeps its reference.
     public static string? FromHandle(NativeHandle handle) =>
         handle == NativeHandle.Zero ? null : Foundation.CoreFoundationObjects.ReadString(handle);
 }

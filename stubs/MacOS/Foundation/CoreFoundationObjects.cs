@@ -1,5 +1,5 @@
-// Stand-in: reads the Core Foundation objects that the native stand-in library hands out, and maps the
-// macOS framework paths the code imports to that library (native/, built beside MacOS.dll).
+// Stand-in: maps the macOS framework paths the code imports to the native stand-in (native/, built beside
+// MacOS.dll) and reads the Core Foundation objects it hands out.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Loader;
@@ -8,7 +8,7 @@ using ObjCRuntime;
 
 namespace Foundation;
 
-internal static partial class CoreFoundationObjects
+internal static class CoreFoundationObjects
 {
     private const string CF = "/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation";
     private const uint Utf8 = 0x08000100;
@@ -50,43 +50,20 @@ internal static partial class CoreFoundationObjects
     {
         var size = CFStringGetLength(cf) * 3 + 1;
         var buffer = new byte[size];
-        return CFStringGetCString(cf, buffer, size, Utf8) ? Encoding.UTF8.GetString(buffer, 0, Array.IndexOf(buffer, (byte)0)) : "";
+        return CFStringGetCString(cf, buffer, size, Utf8) != 0 ? Encoding.UTF8.GetString(buffer, 0, Array.IndexOf(buffer, (byte)0)) : "";
     }
 
     internal static nint CreateString(string value) => CFStringCreateWithCString(0, value, Utf8);
 
-    [LibraryImport(CF, StringMarshalling = StringMarshalling.Utf8)]
-    private static partial nint CFStringCreateWithCString(nint allocator, string value, uint encoding);
-
-    [LibraryImport(CF)]
-    internal static partial void CFRelease(nint cf);
-
-    [LibraryImport(CF)]
-    private static partial nint CFGetTypeID(nint cf);
-
-    [LibraryImport(CF)]
-    private static partial nint CFStringGetTypeID();
-
-    [LibraryImport(CF)]
-    private static partial nint CFNumberGetTypeID();
-
-    [LibraryImport(CF)]
-    private static partial nint CFDictionaryGetTypeID();
-
-    [LibraryImport(CF)]
-    private static partial nint CFStringGetLength(nint cf);
-
-    [LibraryImport(CF)]
-    [return: MarshalAs(UnmanagedType.U1)]
-    private static partial bool CFStringGetCString(nint cf, [Out] byte[] buffer, nint size, uint encoding);
-
-    [LibraryImport(CF)]
-    [return: MarshalAs(UnmanagedType.U1)]
-    private static partial bool CFNumberGetValue(nint cf, nint type, out long value);
-
-    [LibraryImport(CF)]
-    private static partial nint CFDictionaryGetCount(nint cf);
-
-    [LibraryImport(CF)]
-    private static partial void CFDictionaryGetKeysAndValues(nint cf, [Out] nint[] keys, [Out] nint[] values);
+    [DllImport(CF)] private static extern nint CFStringCreateWithCString(nint allocator, string value, uint encoding);
+    [DllImport(CF)] internal static extern void CFRelease(nint cf);
+    [DllImport(CF)] private static extern nint CFGetTypeID(nint cf);
+    [DllImport(CF)] private static extern nint CFStringGetTypeID();
+    [DllImport(CF)] private static extern nint CFNumberGetTypeID();
+    [DllImport(CF)] private static extern nint CFDictionaryGetTypeID();
+    [DllImport(CF)] private static extern nint CFStringGetLength(nint cf);
+    [DllImport(CF)] private static extern byte CFStringGetCString(nint cf, [Out] byte[] buffer, nint size, uint encoding);
+    [DllImport(CF)] private static extern byte CFNumberGetValue(nint cf, nint type, out long value);
+    [DllImport(CF)] private static extern nint CFDictionaryGetCount(nint cf);
+    [DllImport(CF)] private static extern void CFDictionaryGetKeysAndValues(nint cf, [Out] nint[] keys, [Out] nint[] values);
 }

@@ -5,9 +5,7 @@ namespace Foundation;
 
 public partial class NSObject
 {
-    /// <summary>
-    /// Makes the object answer to a native Core Foundation handle (it owns one reference to it).
-    /// </summary>
+    // The object answers to a native Core Foundation handle and owns one reference to it.
     private protected void BridgeTo(nint cf)
     {
         Runtime.Unregister(Handle);

@@ -7,8 +7,6 @@ public static partial class Runtime
 {
     internal static void Register(NSObject obj, nint handle) => Objects[handle] = new WeakReference<NSObject>(obj);
 
-    /// <summary>
-    /// A handle this registry gave out (perhaps of an object since gone): never a Core Foundation object.
-    /// </summary>
+    // A handle this registry gave out (perhaps of an object since gone) is never a Core Foundation object.
     internal static bool IsManagedHandle(nint handle) => handle > 0 && handle <= Interlocked.Read(ref _lastHandle);
 }
