@@ -1,0 +1,6 @@
+namespace ManicTime.Client.ScheduledTracking;
+
+public class ScheduledOffTheRecordStateChanged(bool isOffTheRecord)
+{
+    public bool IsOffTheRecord { get; } = isOffTheRecord;
+}
