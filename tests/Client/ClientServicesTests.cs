@@ -1,0 +1,75 @@
+using System.IO.Pipelines;
+using ManicTime.Client.ApplicationControlling;
+using ManicTime.Client.Away.SuspendAwayNotification;
+using ManicTime.Client.Tracker.Mcp;
+using ModelContextProtocol.Client;
+using ModelContextProtocol.Protocol;
+using StreamServerTransport = ModelContextProtocol.Server.StreamServerTransport;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Ipc;
+using Oblatix.ManicTime.Shared.StartupServices;
+
+namespace Tests.Client;
+
+public class ClientServicesTests
+{
+    private sealed class Service(StartupServiceStartResult result, List<string> log, bool failStop = false) : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken ct) => Task.FromResult(result);
+
+        public Task StopAsync(CancellationToken ct)
+        {
+            log.Add($"stop {result}");
+            return failStop ? throw new IOException() : Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task ExitStopsStartedServicesThenTerminatesOnce()
+    {
+        var log = new List<string>();
+        var controller = new ApplicationController(
+            [new Service(StartupServiceStartResult.Started, log), new Service(StartupServiceStartResult.NotStarted, log), new Service(StartupServiceStartResult.Started, log, failStop: true)],
+            () => log.Add("terminate"));
+        await controller.StartAsync(default);
+        await controller.ExitAsync();
+        await controller.ExitAsync();
+        Assert.Equal(["stop Started", "stop Started", "terminate"], log);
+    }
+
+    [Fact]
+    public async Task ResumeClearsTodaysSuspension()
+    {
+        var today = DateOnly.FromDateTime(DateTime.Today);
+        var settings = new GlobalAppSettings();
+        using (var updater = await settings.GetUpdaterAsync())
+        {
+            updater.Update("awayNotification.suspendedForDate", today.ToString("yyyy-MM-dd"));
+            await updater.CommitAsync();
+        }
+        Assert.True(settings.GetSnapshot().ShouldSuspendAwayNotificationForDate(today));
+        await new SuspendAwayNotificationService(settings).ResumeAwayNotificationAsync(default);
+        Assert.False(settings.GetSnapshot().ShouldSuspendAwayNotificationForDate(today));
+    }
+
+    [Fact]
+    public async Task McpRunsOnlyWhenAsked()
+    {
+        Assert.False(await McpServerApp.StartIfRequestedAsync(["--other"], new McpServerOptions(IpcClientOptions.CreateUnixDomainSocket("x"), null)));
+    }
+
+    [Fact]
+    public async Task McpServesInitializeAndEmptyToolListUntilInputEnds()
+    {
+        Pipe toServer = new(), toClient = new();
+        var serving = McpServerApp.RunAsync(new StreamServerTransport(toServer.Reader.AsStream(), toClient.Writer.AsStream()),
+            new McpServerOptions(IpcClientOptions.CreateUnixDomainSocket("x"), null), default);
+        await using (var client = await McpClient.CreateAsync(new StreamClientTransport(toServer.Writer.AsStream(), toClient.Reader.AsStream())))
+        {
+            Assert.NotNull(client.ServerCapabilities.Tools);
+            Assert.Empty(await client.ListToolsAsync());
+        }
+        await toServer.Writer.CompleteAsync(); // end of input
+        await serving.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+}
