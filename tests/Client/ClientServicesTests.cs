@@ -13,6 +13,8 @@ namespace Tests.Client;
 
 public class ClientServicesTests
 {
+    private static readonly McpServerOptions Mcp = new(IpcClientOptions.CreateUnixDomainSocket("x"), null);
+
     private sealed class Service(StartupServiceStartResult result, List<string> log, bool failStop = false) : IStartupService
     {
         public Task<StartupServiceStartResult> StartAsync(CancellationToken ct) => Task.FromResult(result);
@@ -53,17 +55,13 @@ public class ClientServicesTests
     }
 
     [Fact]
-    public async Task McpRunsOnlyWhenAsked()
-    {
-        Assert.False(await McpServerApp.StartIfRequestedAsync(["--other"], new McpServerOptions(IpcClientOptions.CreateUnixDomainSocket("x"), null)));
-    }
+    public async Task McpRunsOnlyWhenAsked() => Assert.False(await McpServerApp.StartIfRequestedAsync(["--other"], Mcp));
 
     [Fact]
     public async Task McpServesInitializeAndEmptyToolListUntilInputEnds()
     {
         Pipe toServer = new(), toClient = new();
-        var serving = McpServerApp.RunAsync(new StreamServerTransport(toServer.Reader.AsStream(), toClient.Writer.AsStream()),
-            new McpServerOptions(IpcClientOptions.CreateUnixDomainSocket("x"), null), default);
+        var serving = McpServerApp.RunAsync(new StreamServerTransport(toServer.Reader.AsStream(), toClient.Writer.AsStream()), Mcp, default);
         await using (var client = await McpClient.CreateAsync(new StreamClientTransport(toServer.Writer.AsStream(), toClient.Reader.AsStream())))
         {
             Assert.NotNull(client.ServerCapabilities.Tools);

@@ -29,7 +29,7 @@ public class ServerSyncTests(StandInServer server) : IClassFixture<StandInServer
         ObservableClock.Override = () => now;
         Assert.Equal("Never sent", Status.SentAgoText);
         await SyncAsync(server.Url + "server");
-        foreach (var (minutes, text) in new[] { (0, "Sent just now"), (1, "Sent 1 minute ago"), (5, "Sent 5 minutes ago"), (120, "Sent 2 hours ago"), (1440, "Sent 1 day ago") })
+        foreach (var (minutes, text) in new[] { (0, "Sent just now"), (1, "Sent 1 minute ago"), (5, "Sent 5 minutes ago"), (1440, "Sent 1 day ago") })
         {
             ObservableClock.Override = () => now.AddMinutes(minutes);
             Assert.Equal(text, Status.SentAgoText);

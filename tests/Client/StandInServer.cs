@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 namespace Tests.Client;
 
-/// <summary>The stand-in server on a free port, for the tests of one class.</summary>
+/// <summary>The stand-in server on a free port.</summary>
 public sealed class StandInServer : IDisposable
 {
     private readonly Process _process;
@@ -13,36 +13,29 @@ public sealed class StandInServer : IDisposable
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        // tests/bin/<Configuration>/<tfm>/ → stubs/Server/bin/<Configuration>/<tfm>/
+        Url = $"http://127.0.0.1:{port}/";
+        // tests/bin/<configuration>/<tfm>/ → stubs/Server/bin/<configuration>/<tfm>/Server.dll
         var tfm = new DirectoryInfo(AppContext.BaseDirectory);
-        var root = tfm.Parent!.Parent!.Parent!.Parent!.FullName;
-        var dll = Path.Combine(root, "stubs", "Server", "bin", tfm.Parent.Name, tfm.Name, "Server.dll");
-        _process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, Port.ToString(), Path.Combine(root, "stubs", "Server", "seed.json") } })!;
+        var server = Path.Combine(tfm.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "Server");
+        _process = Process.Start("dotnet", [Path.Combine(server, "bin", tfm.Parent.Name, tfm.Name, "Server.dll"), $"{port}", Path.Combine(server, "seed.json")]);
         using var http = new HttpClient();
-        for (var i = 0; i < 100; i++)
+        for (var i = 0; ; i++)
         {
             try
             {
-                http.GetAsync(Url + "version/latest?application=x").Wait();
+                http.GetAsync(Url).Wait();
                 return;
             }
-            catch (AggregateException)
+            catch (AggregateException) when (i < 100)
             {
                 Thread.Sleep(200);
             }
         }
-        throw new TimeoutException("The stand-in server did not start.");
     }
 
-    public int Port { get; }
+    public string Url { get; }
 
-    public string Url => $"http://127.0.0.1:{Port}/";
-
-    public void Dispose()
-    {
-        _process.Kill();
-        _process.Dispose();
-    }
+    public void Dispose() => _process.Kill();
 }
