@@ -1,0 +1,5 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
+
+namespace ManicTime.Client.ConfigurationWizard.CloudCredentialsView;
+
+public interface ICloudCredentialsConfigurationView : IConfigurationView;

@@ -1,0 +1,27 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
+using ManicTime.Client.Licensing;
+
+namespace ManicTime.Client.ConfigurationWizard.LocalLicenseView;
+
+public interface ILocalLicenseConfigurationView : IConfigurationView;
+
+// PredeterminedLicense: what a skipped page confirms; null keeps the licence.
+public record LocalLicenseViewPreferences(
+    bool Skip,
+    License? License,
+    LocalLicenseViewPreferences.LocalLicenseMessage Message,
+    bool CanChangeLicense,
+    bool IsLicenseValid,
+    CreateLicense? PredeterminedLicense = null)
+{
+    public enum LocalLicenseMessage
+    {
+        None,
+        LicenseIsSetInDeploymentFile,
+        LicenseOnServerCantBeChanged,
+        LicenseOnServerIsNotConfigured,
+        LicenseOnServerIsInvalid,
+        TrialWillExpireSoon,
+        ProfessionalLicenseHasExpired
+    }
+}

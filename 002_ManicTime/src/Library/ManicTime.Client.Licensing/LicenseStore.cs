@@ -1,0 +1,117 @@
+using System.Net.Http.Json;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Text.Json;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.ObservableClocks;
+
+namespace ManicTime.Client.Licensing;
+
+/// <summary>
+/// The licence in &lt;data folder&gt;/License/license.json. The file keeps the trial's first day whatever
+/// licence is chosen later, so a trial is never extended.
+/// </summary>
+public class LicenseStore : ILR, ILU, IObservableLicenseStatus
+{
+    private const int TrialDays = 30;
+    private readonly GlobalAppSettings _settings;
+    private readonly HttpClient _http;
+    private readonly BehaviorSubject<LicenseStatus> _status;
+
+    public LicenseStore(GlobalAppSettings settings, HttpClient? http = null)
+    {
+        _settings = settings;
+        _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        _status = new BehaviorSubject<LicenseStatus>(LicenseStatus);
+    }
+
+    // Read each time: a trial runs out with the days alone.
+    public LicenseStatus LicenseStatus => License.StatusOf(Get());
+
+    public IObservable<LicenseStatus> Observe() => _status.DistinctUntilChanged();
+
+    public License? Get()
+    {
+        var s = Read();
+        return License.Current = s.Type == null ? null : new License
+        {
+            LicenseType = s.Type.Value, Name = s.Name ?? "", LicenseKey = s.Key ?? "", LicenseData = s.Data ?? "",
+            FreeUpgradeExpirationDate = s.Renews, TrialDaysLeft = DaysLeft(s.TrialStarted)
+        };
+    }
+
+    public string? GetLicenseString() =>
+        Get() is { } l ? l.LicenseType == LicenseType.Trial ? $"Trial, {l.TrialDaysLeft} days left" : $"{l.LicenseType} {l.Name}" : null;
+
+    public License Create(CreateLicense createLicense)
+    {
+        if (createLicense.Type == LicenseType.Professional)
+            return Activate(createLicense.Name, createLicense.Key);
+        if (createLicense.Type != LicenseType.Trial)
+            throw new ArgumentOutOfRangeException(nameof(createLicense), createLicense.Type, "Only a trial or a key can be entered.");
+        lock (_http)
+        {
+            var stored = Read();
+            if (stored.TrialStarted == null)
+                Write(stored = stored with { TrialStarted = ObservableClock.Now });
+            return new License { LicenseType = LicenseType.Trial, TrialDaysLeft = DaysLeft(stored.TrialStarted) };
+        }
+    }
+
+    public void Save(License license)
+    {
+        lock (_http)
+            Write(Read() with
+            {
+                Type = license.LicenseType, Name = license.Name, Key = license.LicenseKey, Data = license.LicenseData,
+                Renews = license.FreeUpgradeExpirationDate
+            });
+        License.Current = license;
+        _status.OnNext(license.Status);
+    }
+
+    // Name and key go to the licence service (webClient.licenseServiceUrl).
+    private License Activate(string? name, string? key)
+    {
+        Activation? answer = null;
+        var data = "";
+        if (!string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(key))
+        {
+            try
+            {
+                var url = _settings.GetSnapshot().Get("webClient.licenseServiceUrl")!.TrimEnd('/') + "/activate";
+                using var response = _http.PostAsJsonAsync(url, new { name, key }).GetAwaiter().GetResult();
+                data = response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                answer = JsonSerializer.Deserialize<Activation>(data, JsonSerializerOptions.Web);
+            }
+            catch (Exception e) when (e is HttpRequestException or TaskCanceledException or JsonException)
+            {
+                answer = new Activation(false, "The licence service can't be reached: " + e.Message);
+            }
+        }
+        if (answer is not { Activated: true })
+            throw new LicenseException(LicenseError.CannotActivate, answer?.Message ?? "Enter the licence name and key.");
+        return new License { LicenseType = LicenseType.Professional, Name = name!, LicenseKey = key!, LicenseData = data };
+    }
+
+    private static int DaysLeft(DateTimeOffset? started) =>
+        started == null ? 0 : Math.Clamp(TrialDays - (ObservableClock.Now.Date - started.Value.Date).Days, 0, TrialDays);
+
+    private string FilePath => Path.Combine(_settings.GetSnapshot().DataDir(), "License", "license.json");
+
+    private Stored Read() => File.Exists(FilePath)
+        ? JsonSerializer.Deserialize<Stored>(File.ReadAllText(FilePath), JsonSerializerOptions.Web) ?? new Stored()
+        : new Stored();
+
+    private void Write(Stored stored)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
+        File.WriteAllText(FilePath, JsonSerializer.Serialize(stored, JsonSerializerOptions.Web));
+    }
+
+    private sealed record Stored(
+        DateTimeOffset? TrialStarted = null, LicenseType? Type = null, string? Name = null, string? Key = null,
+        string? Data = null, DateTime? Renews = null);
+
+    private sealed record Activation(bool Activated, string? Message);
+}

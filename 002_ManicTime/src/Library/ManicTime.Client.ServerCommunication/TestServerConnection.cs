@@ -1,0 +1,45 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+
+namespace ManicTime.Client.ServerCommunication;
+
+/// <summary>
+/// Calls the data server with Basic credentials. Errors carry Data["ErrorCode"]: "Server.Unauthorized" when
+/// the credentials are refused, "Server.Unreachable" when no data server answers at that address.
+/// </summary>
+public class TestServerConnection(HttpClient? http = null)
+{
+    private readonly HttpClient _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+    public Task TestAsync(string url, string userName, string password, CancellationToken ct) =>
+        GetAsync<JsonElement>(url, userName, password, "api/me", ct);
+
+    public async Task<T> GetAsync<T>(string url, string userName, string password, string path, CancellationToken ct)
+    {
+        HttpResponseMessage response;
+        try
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, url.TrimEnd('/') + "/" + path);
+            request.Headers.Authorization = new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
+            response = await _http.SendAsync(request, ct).ConfigureAwait(false);
+        }
+        catch (Exception e) when (!ct.IsCancellationRequested)
+        {
+            throw Error($"The server at {url} can't be reached.", "Server.Unreachable", e);
+        }
+        using (response)
+        {
+            if (response.StatusCode == HttpStatusCode.Unauthorized)
+                throw Error("The server refused the user name or password.", "Server.Unauthorized");
+            if (!response.IsSuccessStatusCode)
+                throw Error($"No data server answers at {url}.", "Server.Unreachable");
+            return (await response.Content.ReadFromJsonAsync<T>(JsonSerializerOptions.Web, ct).ConfigureAwait(false))!;
+        }
+    }
+
+    private static InvalidOperationException Error(string message, string code, Exception? inner = null) =>
+        new(message, inner) { Data = { ["ErrorCode"] = code } };
+}
