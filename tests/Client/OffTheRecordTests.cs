@@ -4,6 +4,7 @@ using ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualO
 using ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.TimeLimitedOffTheRecord;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.ObservableClocks;
+using static ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.TimeLimitedOffTheRecord.OffTheRecordForDurationEnum;
 
 namespace Tests.Client;
 
@@ -30,10 +31,10 @@ public class OffTheRecordTests
     }
 
     [Theory]
-    [InlineData(OffTheRecordForDurationEnum.FifteenMinutes, 10, 15)]
-    [InlineData(OffTheRecordForDurationEnum.OneHour, 10, 60)]
-    [InlineData(OffTheRecordForDurationEnum.UntilTomorrow, 10, 18 * 60)] // to tomorrow 04:00
-    [InlineData(OffTheRecordForDurationEnum.UntilTomorrow, 2, 2 * 60)] // before 04:00 it is still yesterday
+    [InlineData(FifteenMinutes, 10, 15)]
+    [InlineData(OneHour, 10, 60)]
+    [InlineData(UntilTomorrow, 10, 18 * 60)] // to tomorrow 04:00
+    [InlineData(UntilTomorrow, 2, 2 * 60)] // before 04:00 it is still yesterday
     public void TimedPeriodEndsByItself(OffTheRecordForDurationEnum duration, int startHour, int minutes)
     {
         var t = new OffTheRecordTests(startHour, """{"general":{"dayStartShift":"04:00:00"}}""");
@@ -48,11 +49,11 @@ public class OffTheRecordTests
     public void ManualBeatsTimed()
     {
         _manual.SetOffTheRecord(true);
-        _timed.ScheduleForDuration(OffTheRecordForDurationEnum.FifteenMinutes);
+        _timed.ScheduleForDuration(FifteenMinutes);
         _scheduler.AdvanceBy(TimeSpan.FromHours(1));
         Assert.True(_off); // the period's end leaves the manual choice
         _manual.SetOffTheRecord(false);
-        _timed.ScheduleForDuration(OffTheRecordForDurationEnum.OneHour);
+        _timed.ScheduleForDuration(OneHour);
         Assert.True(_off);
         _manual.SetOffTheRecord(false); // going on the record by hand ends the period
         Assert.False(_off);

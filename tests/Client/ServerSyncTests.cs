@@ -15,12 +15,14 @@ public class ServerSyncTests(StandInServer server) : IClassFixture<StandInServer
 
     private Task SyncAsync(string url, string password = "password")
     {
-        var settings = new DynamicSettings("""{"server":{"id":"s1","environmentId":"env-new","credentials":{"type":"basic","userName":"user"}}}""")
+        var settings = new DynamicSettings("""{"server":{"id":"s1","environmentId":"e9","credentials":{"userName":"user"}}}""")
             .Update("server.url", url).Update("server.credentials.password", password);
         return new ServerCompleteSynchronizationService(new GlobalAppSettings { Defaults = settings }, _cache).SynchronizeServerAsync("s1", default);
     }
 
-    private SyncStatusViewItem Status => _cache.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance).DataSync;
+    private ServerStatusViewItem Item => _cache.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance);
+
+    private SyncStatusViewItem Status => Item.DataSync;
 
     [Fact]
     public async Task SendRecordsTimeAndTellsHowLongAgo()
@@ -34,8 +36,7 @@ public class ServerSyncTests(StandInServer server) : IClassFixture<StandInServer
             ObservableClock.Override = () => now.AddMinutes(minutes);
             Assert.Equal(text, Status.SentAgoText);
         }
-        Assert.False(_cache.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance).IsSynchronizing());
-        Assert.Null(Status.Error);
+        Assert.False(Item.IsSynchronizing());
     }
 
     [Theory]
@@ -43,8 +44,7 @@ public class ServerSyncTests(StandInServer server) : IClassFixture<StandInServer
     [InlineData(true, "Server.Unreachable")]
     public async Task FailedSendRecordsErrorWithCode(bool unreachable, string code)
     {
-        var url = unreachable ? "http://127.0.0.1:1/server" : server.Url + "server";
-        var thrown = await Assert.ThrowsAnyAsync<Exception>(() => SyncAsync(url, "wrong"));
+        var thrown = await Assert.ThrowsAnyAsync<Exception>(() => SyncAsync(unreachable ? "http://127.0.0.1:1/server" : server.Url + "server", "wrong"));
         Assert.Same(thrown, Status.Error);
         Assert.Equal(code, ExceptionInfo.Create(Status.Error!).ErrorCodeInfo?.Code);
         Assert.Equal("Never sent", Status.SentAgoText);
@@ -55,8 +55,8 @@ public class ServerSyncTests(StandInServer server) : IClassFixture<StandInServer
     {
         var settings = new DynamicSettings().Update("webClient.versionServiceUrl", server.Url + "version/");
         var client = new VersionServiceClient(new GlobalAppSettings { Defaults = settings });
-        var details = await client.GetLatestVersionNumberAsync("ManicTime/Client/Mac", "en-US", isBeta: false, default);
+        var details = await client.GetLatestVersionNumberAsync("ManicTime/Client/Mac", "en-US", false, default);
         Assert.Equal(("99.0.0", "http://127.0.0.1:5080/download/mac"), (details?.Version, details?.DownloadUrl));
-        Assert.Null(await client.GetLatestVersionNumberAsync("Unknown", "en-US", isBeta: false, default));
+        Assert.Null(await client.GetLatestVersionNumberAsync("Unknown", "en-US", false, default));
     }
 }

@@ -16,7 +16,7 @@ public sealed class StandInServer : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Url = $"http://127.0.0.1:{port}/";
-        // tests/bin/<configuration>/<tfm>/ → stubs/Server/bin/<configuration>/<tfm>/Server.dll
+        // tests/bin/<configuration>/<tfm>/ → stubs/Server/bin/<configuration>/<tfm>/
         var tfm = new DirectoryInfo(AppContext.BaseDirectory);
         var server = Path.Combine(tfm.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "Server");
         _process = Process.Start("dotnet", [Path.Combine(server, "bin", tfm.Parent.Name, tfm.Name, "Server.dll"), $"{port}", Path.Combine(server, "seed.json")]);
