@@ -1,0 +1,63 @@
+using AppKit;
+using Foundation;
+using ManicTime.Client.ApplicationControlling;
+using ManicTime.Client.ErrorCodeHandling;
+using Oblatix.ManicTime.Shared;
+
+namespace ManicTime.Mac.SendErrorView;
+
+/// <summary>
+/// Shows the help for an error with a known error code.
+/// </summary>
+[Register("NiceErrorViewController")]
+public class NiceErrorViewController : NSWindowController
+{
+    private readonly IApplicationController _applicationController;
+    private ErrorCodeHelp _help = null!;
+    private bool _closeOnExit;
+
+    public NiceErrorViewController(IApplicationController applicationController) : base("NiceErrorView")
+    {
+        _applicationController = applicationController;
+    }
+
+    /// <summary>
+    /// Call before the window loads; closeOnExit ends the program when the dialog closes.
+    /// </summary>
+    public void Init(Exception exception, ErrorCodeHelp help, bool closeOnExit)
+    {
+        _help = help;
+        _closeOnExit = closeOnExit;
+    }
+
+    public override void AwakeFromNib()
+    {
+        base.AwakeFromNib();
+        lblTitle.StringValue = _help.Title;
+        lblText.StringValue = _help.Text;
+        btnHelp.Hidden = string.IsNullOrEmpty(_help.HelpUrl);
+    }
+
+    [Outlet]
+    private NSTextField lblTitle { get; set; } = null!;
+
+    [Outlet]
+    private NSTextField lblText { get; set; } = null!;
+
+    [Outlet]
+    private NSButton btnHelp { get; set; } = null!;
+
+    [Action("OnHelp:")]
+    private void OnHelp(NSObject sender)
+    {
+        NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(_help.HelpUrl!));
+    }
+
+    [Action("OnClose:")]
+    private void OnClose(NSObject sender)
+    {
+        Window.Close();
+        if (_closeOnExit)
+            _applicationController.ExitAsync().Forget();
+    }
+}
