@@ -6,7 +6,7 @@
 //   customObject is created (e.g. the AppDelegate in MainMenu.xib, connected as the application's "delegate").
 // - Elements that make objects: window, view, customView, button, textField, secureTextField, textView, scrollView,
 //   progressIndicator, popUpButton, menu, menuItem, stackView, tableView, box, matrix, wkWebView, customObject.
-//   customClass="X" makes the class registered as X ([Register("X")]), else the element's Apple class.
+//   customClass="X" makes the class registered as X ([Register("X")], else named X), else the element's Apple class.
 // - Nesting: <view key="contentView"> in a window is its content view; a view in a scrollView (inside clipView)
 //   is its document view; other views inside a view (in <subviews>) are subviews; a menu inside a popUpButton (or
 //   its cell) is its menu; menuItems inside a menu (in <items>) are its items. A child with key="cell" lends its
@@ -209,9 +209,9 @@ internal static class NibLoader
                         return e.Types.OfType<Type>().ToArray();
                     }
                 })
-                .Where(t => typeof(NSObject).IsAssignableFrom(t) && (t.IsDefined(typeof(RegisterAttribute), false) || t.Assembly == typeof(NSObject).Assembly))
+                .Where(typeof(NSObject).IsAssignableFrom)
                 .GroupBy(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name ?? t.Name)
-                .ToDictionary(g => g.Key, g => g.OrderBy(t => t.Assembly == typeof(NSObject).Assembly).First());
+                .ToDictionary(g => g.Key, g => g.OrderBy(t => !t.IsDefined(typeof(RegisterAttribute), false)).ThenBy(t => t.Assembly == typeof(NSObject).Assembly).First());
         }
         if (_classes.TryGetValue(customClass, out var type) && elementType.IsAssignableFrom(type))
             return type;

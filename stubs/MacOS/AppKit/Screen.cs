@@ -23,14 +23,44 @@ public static class Screen
     // The last block printed (a screen, or a one-line notice such as `open URL`).
     public static string Last { get; private set; } = "";
 
-    // Runs one command on the main thread. False (with a `! reason` line) when it could not be done.
+    // Runs one command on the main thread; returns when it is done or has opened a modal alert. False (with a
+    // `! reason` line) when it could not be done.
     public static bool Execute(string command)
     {
-        string? error = null;
-        MainLoop.Invoke(() => error = Run(command));
+        var error = Send(command, out _);
         if (error != null)
             Print("! " + error);
         return error == null;
+    }
+
+    // The error, if any; retry tells whether the target may yet come (not there, hidden, disabled).
+    private static string? Send(string command, out bool retry)
+    {
+        string? error = null;
+        bool again = false, finished = false;
+        var done = new ManualResetEventSlim();
+        MainLoop.Post(() =>
+        {
+            try
+            {
+                error = Run(command);
+                again = error != null;
+            }
+            catch (Exception e)
+            {
+                error = e is FormatException ? e.Message : e.ToString();
+            }
+            finally
+            {
+                finished = true;
+                done.Set();
+            }
+        });
+        while (!done.Wait(20) && !MainLoop.Idle)
+        {
+        }
+        retry = again && finished;
+        return finished ? error : null;
     }
 
     internal static void Print(string block)
@@ -65,7 +95,7 @@ public static class Screen
     internal static void ShowMenu(NSMenu menu)
     {
         var names = Outlets(Open.LastOrDefault()).Where(o => o.Value != null).GroupBy(o => o.Value!).ToDictionary(g => g.Key, g => g.First().Name);
-        Print(string.Join("\n", menu.Items.Select(i => Line(names.GetValueOrDefault(i, "-"), i)).Prepend("== menu")));
+        Print(string.Join("\n  ", menu.Items.Select(i => Line(names.GetValueOrDefault(i, "-"), i)).Prepend("== menu")));
     }
 
     // Front controllers, the front window and its controller, the application and its delegate.
@@ -206,7 +236,8 @@ public static class Screen
         var text = new StringBuilder("== " + Name(shown));
         if (shown is NSAlert alert)
         {
-            text.Append($"\n  {Quote(alert.InformativeText)}");
+            if (alert.InformativeText.Length > 0)
+                text.Append($"\n  {Quote(alert.InformativeText)}");
             for (var i = 0; i < alert.ButtonTitles.Count; i++)
                 text.Append($"\n  {i + 1}: {Quote(alert.ButtonTitles[i])}");
             return text.ToString();
@@ -214,7 +245,7 @@ public static class Screen
         foreach (var controller in Controllers(shown as NSWindow))
         {
             text.Append($"\n  [{controller.GetType().Name}]");
-            foreach (var outlet in Outlets(controller))
+            foreach (var outlet in OutletsOf(controller))
                 text.Append("\n  " + Line(outlet.Name, outlet.Value));
             var root = (controller as NSViewController)?.View ?? (controller as NSWindowController)?.Window.ContentView;
             foreach (var table in root?.Descendants().OfType<NSTableView>() ?? [])
@@ -283,21 +314,8 @@ public static class Screen
                 Output.WriteLine("> " + command);
             var deadline = Environment.TickCount64 + 5000;
             string? error;
-            try
-            {
-                while (true)
-                {
-                    error = null;
-                    MainLoop.Invoke(() => error = Run(command));
-                    if (error == null || Environment.TickCount64 > deadline)
-                        break;
-                    Thread.Sleep(100);
-                }
-            }
-            catch (Exception e)
-            {
-                error = e is FormatException ? e.Message : e.ToString();
-            }
+            while ((error = Send(command, out var retry)) != null && retry && Environment.TickCount64 < deadline)
+                Thread.Sleep(100);
             if (error != null)
                 Print("! " + error);
         }

@@ -1,6 +1,5 @@
 // Stand-in for the main run loop: a queue of blocks run on the thread that called NSApplication.Main.
 // With no loop running (tests), blocks run inline on the calling thread.
-using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using AppKit;
 
@@ -8,23 +7,31 @@ namespace Foundation;
 
 internal static class MainLoop
 {
-    private static readonly BlockingCollection<Action> Queue = new();
+    private static readonly Queue<Action> Pending = new();
     private static Thread? _thread;
-    private static volatile bool _waiting;
+    private static bool _waiting;
     private static long _lastActivity;
 
-    private static bool Inline => _thread == null || _thread == Thread.CurrentThread;
+    // The loop (or a nested modal loop) waits for work with nothing queued.
+    internal static bool Idle
+    {
+        get
+        {
+            lock (Pending)
+                return _waiting && Pending.Count == 0;
+        }
+    }
 
     internal static void Invoke(Action action)
     {
-        if (Inline)
+        if (_thread == null || _thread == Thread.CurrentThread)
         {
             action();
             return;
         }
         ExceptionDispatchInfo? error = null;
         using var done = new ManualResetEventSlim();
-        Queue.Add(() =>
+        Add(() =>
         {
             try
             {
@@ -48,7 +55,16 @@ internal static class MainLoop
         if (_thread == null)
             action();
         else
-            Queue.Add(action);
+            Add(action);
+    }
+
+    private static void Add(Action action)
+    {
+        lock (Pending)
+        {
+            Pending.Enqueue(action);
+            Monitor.Pulse(Pending);
+        }
     }
 
     // Runs queued blocks on this thread until done() holds (checked after each block); nests for modal loops.
@@ -59,14 +75,20 @@ internal static class MainLoop
         _thread = Thread.CurrentThread;
         SynchronizationContext.SetSynchronizationContext(new AppKitSynchronizationContext());
         if (first != null)
-            Queue.Add(first);
+            Add(first);
         try
         {
             while (!done())
             {
-                _waiting = true;
-                var action = Queue.Take();
-                _waiting = false;
+                Action action;
+                lock (Pending)
+                {
+                    _waiting = true;
+                    while (Pending.Count == 0)
+                        Monitor.Wait(Pending);
+                    _waiting = false;
+                    action = Pending.Dequeue();
+                }
                 try
                 {
                     action();
@@ -85,10 +107,10 @@ internal static class MainLoop
         }
     }
 
-    // Blocks until the loop has waited for work, with an empty queue, for a short quiet time.
+    // Blocks until the loop has been idle for a short quiet time.
     internal static void WaitIdle()
     {
-        while (!(_waiting && Queue.Count == 0 && Environment.TickCount64 - _lastActivity >= 200))
+        while (!Idle || Environment.TickCount64 - _lastActivity < 200)
             Thread.Sleep(20);
     }
 }
