@@ -117,10 +117,6 @@ public class NSPopUpButton : NSButton
 
 public class NSTextField : NSControl
 {
-    public NSTextField()
-    {
-    }
-
     public NSColor? TextColor { get; set; }
 
     public NSColor? BackgroundColor { get; set; }

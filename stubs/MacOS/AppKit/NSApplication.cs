@@ -86,8 +86,6 @@ public class NSStatusBar : NSObject
     public static NSStatusBar SystemStatusBar { get; } = new();
 
     public NSStatusItem CreateStatusItem(nfloat length) => new();
-
-    public NSStatusItem CreateStatusItem(NSStatusItemLength length) => new();
 }
 
 public class NSStatusItem : NSObject
@@ -181,10 +179,4 @@ public enum NSRectEdge
     MinYEdge = 1,
     MaxXEdge = 2,
     MaxYEdge = 3
-}
-
-public enum NSStatusItemLength
-{
-    Variable = -1,
-    Square = -2
 }

@@ -1,38 +1,30 @@
 // Stand-in for AppKit's nib loading: reads <name>.xib from the application's base directory.
-//
-// The XIB dialect is a strict subset of Interface Builder's XIB XML:
-// - <document><objects>…</objects></document>. customObject id="-2" is File's Owner (the controller that loads the
-//   nib), id="-1" First Responder (as an action target: the responder chain), id="-3" the application. Any other
-//   customObject is created (e.g. the AppDelegate in MainMenu.xib, connected as the application's "delegate").
-// - Elements that make objects: window, view, customView, button, textField, secureTextField, textView, scrollView,
-//   progressIndicator, popUpButton, menu, menuItem, stackView, tableView, box, matrix, wkWebView, customObject.
-//   customClass="X" makes the class registered as X ([Register("X")], else named X), else the element's Apple class.
-// - Nesting: <view key="contentView"> in a window is its content view; a view in a scrollView (inside clipView)
-//   is its document view; other views inside a view (in <subviews>) are subviews; a menu inside a popUpButton (or
-//   its cell) is its menu; menuItems inside a menu (in <items>) are its items. A child with key="cell" lends its
-//   attributes and children to its control; any other element is looked through.
+// The XIB dialect, a strict subset of Interface Builder's XIB XML:
+// - <document><objects>. customObject id="-2" is File's Owner (the loading controller), id="-1" First Responder
+//   (as action target: the responder chain), id="-3" the application; other customObjects are created.
+// - Elements making objects: window, view, customView, button, textField, secureTextField, textView, scrollView,
+//   progressIndicator, popUpButton, menu, menuItem, stackView, tableView, box, matrix, wkWebView, customObject;
+//   customClass="X": the class with [Register("X")] (else named X). Other elements are looked through, and a
+//   key="cell" child lends its attributes to its control.
+// - Nesting: <view key="contentView"> in a window; views inside a view (<subviews>) are subviews, inside a
+//   scrollView its document view; a menu inside a popUpButton is its menu; menuItems inside a menu its items.
 // - Attributes: id, customClass, title, stringValue, identifier, hidden="YES", enabled="NO", editable="YES" (text
-//   fields are read-only labels without it), state="on", type="radio|check" (buttons), and
-//   <rect key="frame" x="" y="" width="" height=""/> (clicks hit the topmost view at a control's centre).
-// - <connections> inside an element: <outlet property="p" destination="id"/> sets property p (an [Outlet], or the
-//   Apple property: window, view, delegate); <action selector="s:" target="id"/> sets the control's or menu
-//   item's action, sent to the method with that [Action]/[Export] selector.
-// - The owner's window/view is its "window"/"view" outlet, else the first top-level window/view. Then every
-//   object and the owner get AwakeFromNib. Windows are shown only by code (write visibleAtLaunch="NO").
-// A window (AboutView.xib):
-//   <document type="com.apple.InterfaceBuilder3.Cocoa.XIB" version="3.0"><objects>
-//     <customObject id="-2" userLabel="File's Owner" customClass="AboutViewController"><connections>
-//       <outlet property="window" destination="w"/><outlet property="VersionInfo" destination="v"/></connections>
-//     </customObject>
-//     <window id="w" customClass="AboutView" title="About" visibleAtLaunch="NO">
-//       <view key="contentView" id="c"><rect key="frame" x="0" y="0" width="400" height="200"/><subviews>
-//         <textField id="v" stringValue="Version"><rect key="frame" x="20" y="150" width="360" height="20"/></textField>
-//         <button id="b" title="Change license"><connections><action selector="OnChangeLicense:" target="-2"/>
-//         </connections></button>
-//       </subviews></view>
-//     </window>
-//   </objects></document>
-// A view: the owner's <outlet property="view" destination="r"/>, and
+//   fields without it are labels), state="on", type="radio|check"; <rect key="frame" x y width height/>
+//   (a click hits the topmost view at the control's centre; without a frame, the control itself).
+// - <connections> in an element: <outlet property="p" destination="id"/> sets its property p ([Outlet], or
+//   window, view, delegate); <action selector="s:" target="id"/> sets its action.
+// - The owner's window/view: its window/view outlet, else the first top-level one. Then AwakeFromNib on all.
+//   Windows show only from code (write visibleAtLaunch="NO").
+// Window (owner NSWindowController("AboutView")):
+// <document type="com.apple.InterfaceBuilder3.Cocoa.XIB" version="3.0"><objects>
+//   <customObject id="-2" customClass="AboutViewController"><connections><outlet property="window" destination="w"/>
+//     <outlet property="VersionInfo" destination="v"/></connections></customObject>
+//   <window id="w" customClass="AboutView" title="About" visibleAtLaunch="NO"><view key="contentView" id="c">
+//     <rect key="frame" x="0" y="0" width="400" height="200"/><subviews><textField id="v" stringValue="Version"/>
+//     <button id="b" title="Change license"><rect key="frame" x="20" y="20" width="150" height="24"/>
+//       <connections><action selector="OnChangeLicense:" target="-2"/></connections></button>
+//   </subviews></view></window></objects></document>
+// View: the owner's <outlet property="view" destination="r"/> and
 //   <customView id="r" customClass="SendNowView"><rect key="frame" …/><subviews>…</subviews></customView>
 using System.Reflection;
 using System.Xml.Linq;
@@ -46,16 +38,6 @@ namespace AppKit;
 internal static class NibLoader
 {
     private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
-    private static readonly Dictionary<string, Type> Elements = new()
-    {
-        ["window"] = typeof(NSWindow), ["view"] = typeof(NSView), ["customView"] = typeof(NSView),
-        ["button"] = typeof(NSButton), ["textField"] = typeof(NSTextField), ["secureTextField"] = typeof(NSSecureTextField),
-        ["textView"] = typeof(NSTextView), ["scrollView"] = typeof(NSScrollView), ["progressIndicator"] = typeof(NSProgressIndicator),
-        ["popUpButton"] = typeof(NSPopUpButton), ["menu"] = typeof(NSMenu), ["menuItem"] = typeof(NSMenuItem),
-        ["stackView"] = typeof(NSStackView), ["tableView"] = typeof(NSTableView), ["box"] = typeof(NSBox),
-        ["matrix"] = typeof(NSMatrix), ["wkWebView"] = typeof(WKWebView), ["customObject"] = typeof(NSObject)
-    };
 
     private static Dictionary<string, Type>? _classes;
 
@@ -109,7 +91,7 @@ internal static class NibLoader
         }
         if (name == "customObject" && id is "-1" or "-2" or "-3")
             obj = nib.Ids[id];
-        else if (Elements.TryGetValue(name, out var type) && (string?)element.Attribute("key") != "cell")
+        else if (ElementType(name) is { } type && (string?)element.Attribute("key") != "cell")
         {
             obj = Create(Resolve((string?)element.Attribute("customClass"), type));
             obj.NibOwner = nib.Owner;
@@ -125,6 +107,15 @@ internal static class NibLoader
                 Build(child, obj ?? parent, nib);
         }
     }
+
+    private static Type? ElementType(string name) => name switch
+    {
+        "customView" => typeof(NSView),
+        "customObject" => typeof(NSObject),
+        "wkWebView" => typeof(WKWebView),
+        _ => typeof(NSView).Assembly.GetType("AppKit.NS" + char.ToUpperInvariant(name[0]) + name[1..]) is { } t
+            && (t.IsAssignableTo(typeof(NSView)) || t == typeof(NSWindow) || t == typeof(NSMenu) || t == typeof(NSMenuItem)) ? t : null
+    };
 
     private static void Apply(NSObject obj, XElement element)
     {
@@ -198,17 +189,8 @@ internal static class NibLoader
         if (_classes == null || !_classes.ContainsKey(customClass))
         {
             _classes = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a =>
-                {
-                    try
-                    {
-                        return a.GetTypes();
-                    }
-                    catch (ReflectionTypeLoadException e)
-                    {
-                        return e.Types.OfType<Type>().ToArray();
-                    }
-                })
+                .Where(a => a == typeof(NSObject).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(NSObject).Assembly.GetName().Name))
+                .SelectMany(a => a.GetTypes())
                 .Where(typeof(NSObject).IsAssignableFrom)
                 .GroupBy(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name ?? t.Name)
                 .ToDictionary(g => g.Key, g => g.OrderBy(t => !t.IsDefined(typeof(RegisterAttribute), false)).ThenBy(t => t.Assembly == typeof(NSObject).Assembly).First());
@@ -222,12 +204,11 @@ internal static class NibLoader
     // As on macOS: the initWithCoder: constructor for objects from a nib, else the handle one, else the plain one.
     private static NSObject Create(Type type)
     {
-        if (type.GetConstructor(Members & ~BindingFlags.DeclaredOnly, [typeof(NSCoder)]) is { } coder)
-            return (NSObject)coder.Invoke([new NSCoder()]);
-        if (type.GetConstructor(Members & ~BindingFlags.DeclaredOnly, [typeof(NativeHandle)]) is { } handle)
-            return (NSObject)handle.Invoke([NativeHandle.Zero]);
-        if (type.GetConstructor(Members & ~BindingFlags.DeclaredOnly, [typeof(nint)]) is { } pointer)
-            return (NSObject)pointer.Invoke([(nint)0]);
+        foreach (var argument in new object[] { new NSCoder(), NativeHandle.Zero, (nint)0 })
+        {
+            if (type.GetConstructor(Members & ~BindingFlags.DeclaredOnly, [argument.GetType()]) is { } constructor)
+                return (NSObject)constructor.Invoke([argument]);
+        }
         return (NSObject)Activator.CreateInstance(type, nonPublic: true)!;
     }
 

@@ -1,10 +1,7 @@
-// Stand-in for the display: the screen is text. When a window, popover or alert is shown or closed, one line names
-// it; a shown one then lists, one line each, the outlets of its controllers (the window's or popover's controller,
-// then the controllers of views inside it) as `  name: Type "text" [hidden, disabled, on]`, and table rows.
-// Commands, one a line on standard input (or Screen.Execute in tests): `SELECTOR:` sends that action to the front
-// controller and along the responder chain to the application delegate; `click OUTLET`; `type OUTLET TEXT`;
-// `answer N` presses button N of the open alert; `show` prints the front screen again. From standard input a
-// command waits until the main loop is idle and, for up to 5 seconds, until its target is there and usable.
+// Stand-in for the display, as text. A window, popover or alert shown or closed: one line names it; a shown one then
+// lists its controllers' outlets (`  name: Type "text" [hidden, disabled, on]`) and table rows. Commands (standard
+// input, or Execute): `SELECTOR:`, `click OUTLET`, `type OUTLET TEXT`, `answer N`, `show`. From standard input a
+// command waits for the main loop to be idle and, up to 10 seconds, for its target to be there and usable.
 using System.Reflection;
 using System.Text;
 using CoreGraphics;
@@ -94,7 +91,7 @@ public static class Screen
 
     internal static void ShowMenu(NSMenu menu)
     {
-        var names = Outlets(Open.LastOrDefault()).Where(o => o.Value != null).GroupBy(o => o.Value!).ToDictionary(g => g.Key, g => g.First().Name);
+        var names = Controllers(Open.LastOrDefault() as NSWindow).SelectMany(OutletsOf).Where(o => o.Value != null).GroupBy(o => o.Value!).ToDictionary(g => g.Key, g => g.First().Name);
         Print(string.Join("\n  ", menu.Items.Select(i => Line(names.GetValueOrDefault(i, "-"), i)).Prepend("== menu")));
     }
 
@@ -197,7 +194,7 @@ public static class Screen
     private static bool HiddenAbove(NSView view) => view.Superview is { } s && (s.Hidden || HiddenAbove(s));
 
     private static NSObject? Find(NSObject? front, string name) =>
-        Outlets(front).FirstOrDefault(o => o.Name == name).Value;
+        Controllers(front as NSWindow).SelectMany(OutletsOf).FirstOrDefault(o => o.Name == name).Value;
 
     private static IEnumerable<NSObject> Controllers(NSWindow? window)
     {
@@ -207,9 +204,6 @@ public static class Screen
         var nested = window.ContentView?.Descendants().Select(v => v.Controller).OfType<NSObject>() ?? [];
         return nested.Prepend(main).OfType<NSObject>().Distinct();
     }
-
-    private static IEnumerable<(string Name, NSObject? Value)> Outlets(NSObject? front) =>
-        Controllers(front as NSWindow).SelectMany(OutletsOf);
 
     private static IEnumerable<(string Name, NSObject? Value)> OutletsOf(NSObject controller) =>
         Hierarchy(controller.GetType())
@@ -312,7 +306,7 @@ public static class Screen
             MainLoop.WaitIdle();
             lock (Gate)
                 Output.WriteLine("> " + command);
-            var deadline = Environment.TickCount64 + 5000;
+            var deadline = Environment.TickCount64 + 10000;
             string? error;
             while ((error = Send(command, out var retry)) != null && retry && Environment.TickCount64 < deadline)
                 Thread.Sleep(100);

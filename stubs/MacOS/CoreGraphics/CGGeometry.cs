@@ -1,4 +1,5 @@
 // Stand-in for Apple's CoreGraphics geometry types: plain values, no drawing.
+#pragma warning disable CS8981 // lower-case alias, as in Apple's SDK
 global using nfloat = System.Runtime.InteropServices.NFloat;
 
 namespace CoreGraphics;

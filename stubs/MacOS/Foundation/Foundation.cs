@@ -47,9 +47,9 @@ public class NSAppleEventDescriptor : NSObject
 // There is no AppleScript here: every script fails with an error dictionary, as a failed script does on macOS.
 public class NSAppleScript : NSObject
 {
-    public NSAppleScript(string source) => Source = source;
-
-    public string Source { get; }
+    public NSAppleScript(string source)
+    {
+    }
 
     public NSAppleEventDescriptor? ExecuteAndReturnError(out NSDictionary errorInfo)
     {

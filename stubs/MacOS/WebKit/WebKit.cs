@@ -17,7 +17,6 @@ public class WKUIDelegate : NSObject, IWKUIDelegate
 public class WKWebView : NSView
 {
     private static readonly HttpClient Http = new();
-    private int _loads;
 
     public IWKUIDelegate? UIDelegate { get; set; }
 
@@ -27,7 +26,6 @@ public class WKWebView : NSView
 
     public WKNavigation LoadHtmlString(NSString htmlString, NSUrl? baseUrl)
     {
-        _loads++;
         Url = baseUrl;
         Content = htmlString;
         return new();
@@ -35,14 +33,13 @@ public class WKWebView : NSView
 
     public WKNavigation LoadRequest(NSUrlRequest request)
     {
-        var load = ++_loads;
         Url = request.Url;
         Content = "";
-        _ = FetchAsync(load, request.Url);
+        _ = FetchAsync(request.Url);
         return new();
     }
 
-    private async Task FetchAsync(int load, NSUrl url)
+    private async Task FetchAsync(NSUrl url)
     {
         string content;
         var final = url;
@@ -58,8 +55,6 @@ public class WKWebView : NSView
         }
         MainLoop.Post(() =>
         {
-            if (load != _loads)
-                return;
             Url = final;
             Content = content;
         });
