@@ -205,7 +205,15 @@ public class NSStackView : NSView
 
     public NSUserInterfaceLayoutOrientation Orientation { get; set; }
 
-    public void AddView(NSView view, NSStackViewGravity gravity) => AddSubview(view);
+    // Each view goes after the previous one, along the orientation (no constraints here).
+    public void AddView(NSView view, NSStackViewGravity gravity)
+    {
+        var (last, f) = (Subviews.LastOrDefault()?.Frame ?? default, view.Frame);
+        view.Frame = Orientation == NSUserInterfaceLayoutOrientation.Horizontal
+            ? new CGRect(last.X + last.Width, 0, f.Width, f.Height)
+            : new CGRect(0, last.Y + last.Height, f.Width, f.Height);
+        AddSubview(view);
+    }
 }
 
 public class NSLayoutXAxisAnchor : NSObject

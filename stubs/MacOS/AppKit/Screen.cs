@@ -1,7 +1,8 @@
 // Stand-in for the display, as text. A window, popover or alert shown or closed: one line names it; a shown one then
-// lists its controllers' outlets (`  name: Type "text" [hidden, disabled, on]`) and table rows. Commands (standard
-// input, or Execute): `SELECTOR:`, `click OUTLET`, `type OUTLET TEXT`, `answer N`, `show`. From standard input a
-// command waits for the main loop to be idle and, up to 10 seconds, for its target to be there and usable.
+// lists its controllers' outlets (`  name: Type "text" [hidden, disabled, on]`), controls made in code (`  -: …`)
+// and table rows. Commands (standard input, or Execute): `SELECTOR:`, `click OUTLET` (or a code-made button's title),
+// `type OUTLET TEXT`, `answer N`, `show`. From standard input a command waits for the main loop to be idle and, up
+// to 10 seconds, for its target to be there and usable.
 using System.Reflection;
 using System.Text;
 using CoreGraphics;
@@ -194,7 +195,19 @@ public static class Screen
     private static bool HiddenAbove(NSView view) => view.Superview is { } s && (s.Hidden || HiddenAbove(s));
 
     private static NSObject? Find(NSObject? front, string name) =>
-        Controllers(front as NSWindow).SelectMany(OutletsOf).FirstOrDefault(o => o.Name == name).Value;
+        Controllers(front as NSWindow).SelectMany(OutletsOf).FirstOrDefault(o => o.Name == name).Value
+        ?? Controllers(front as NSWindow).SelectMany(Unnamed).FirstOrDefault(c => (c as NSButton)?.Title == name);
+
+    // Controls made in code (no outlet), outside hidden views and other controllers' views: listed as `-`, clicked by title.
+    private static IEnumerable<NSControl> Unnamed(NSObject controller)
+    {
+        var outlets = OutletsOf(controller).Select(o => o.Value).ToHashSet();
+        var root = (controller as NSViewController)?.View ?? (controller as NSWindowController)?.Window.ContentView;
+        return Walk(root).Where(c => !outlets.Contains(c));
+
+        IEnumerable<NSControl> Walk(NSView? view) => view?.Subviews.Where(v => v.Controller == null || v.Controller == controller)
+            .SelectMany(v => (v is NSControl c and not NSTableView ? [c] : Array.Empty<NSControl>()).Concat(v.Hidden ? [] : Walk(v))) ?? [];
+    }
 
     private static IEnumerable<NSObject> Controllers(NSWindow? window)
     {
@@ -241,6 +254,8 @@ public static class Screen
             text.Append($"\n  [{controller.GetType().Name}]");
             foreach (var outlet in OutletsOf(controller))
                 text.Append("\n  " + Line(outlet.Name, outlet.Value));
+            foreach (var control in Unnamed(controller))
+                text.Append("\n  " + Line("-", control));
             var root = (controller as NSViewController)?.View ?? (controller as NSWindowController)?.Window.ContentView;
             foreach (var table in root?.Descendants().OfType<NSTableView>() ?? [])
                 text.Append(Rows(table));
@@ -254,6 +269,7 @@ public static class Screen
             return name + ": -";
         var text = value switch
         {
+            NSSecureTextField field => new string('*', field.StringValue.Length),
             NSTextField field => field.StringValue,
             NSButton button => button.Title,
             NSMenuItem item => item.Title,

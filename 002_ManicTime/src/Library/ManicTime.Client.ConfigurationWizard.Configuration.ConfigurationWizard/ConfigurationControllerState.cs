@@ -107,9 +107,10 @@ public sealed class ConfigurationControllerState
     }
 }
 
-// The wizard's current step, which the shell asks for the next one.
+// The wizard's current step, which the shell asks for the next one. It runs off the calling (main) thread: pages
+// wait there for the prompts they show on the main thread.
 public sealed class ConfigurationStep(ConfigurationControllerState owner)
 {
     public Task<(ConfigurationResponseAction, IConfigurationView, ConfigurationControllerState)> OnRequestNextStepAsync(
-        ConfigurationRequestAction action) => owner.OnRequestNextStepAsync(action);
+        ConfigurationRequestAction action) => Task.Run(() => owner.OnRequestNextStepAsync(action));
 }

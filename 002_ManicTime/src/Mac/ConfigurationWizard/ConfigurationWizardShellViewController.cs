@@ -347,7 +347,10 @@ namespace ManicTime.Mac.ConfigurationWizard
                         return;
                     case ConfigurationResponseAction.Cancel:
                         _configurationSuccess = false;
+                        // Leaving the first run with no valid licence asks before shutting down.
+                        _shutdown = _configurationMode == ConfigurationMode.FirstRun && !License.StatusOf(License.Current).IsValid();
                         OnCancelTask();
+                        CloseWindow();
                         return;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(responseAction), responseAction, null);
@@ -557,6 +560,11 @@ namespace ManicTime.Mac.ConfigurationWizard
                             setIsShuttingDown(true);
                             InvokeOnMainThread(Close);
                             _applicationController.ExitAsync().Forget();
+                        }
+                        else
+                        {
+                            // No: back to the wizard with no outcome.
+                            (_configurationSuccess, _shutdown) = (null, false);
                         }
                     },
                     "Yes",

@@ -194,6 +194,9 @@ namespace ManicTime.Mac.ConfigurationWizard.LocalLicenseView
 				case "rb_trial":
 					OnLicenseTypeSelected(LicenseType.Trial);
 					break;
+				default:
+					OnLicenseTypeSelected(LicenseType.Professional);
+					break;
 			}
 		}
 

@@ -1,0 +1,17 @@
+using Foundation;
+using ObjCRuntime;
+
+namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView;
+
+[Register("ServerCredentialsView")]
+public class ServerCredentialsView : NSView, IConfigurationWizardView
+{
+    public ServerCredentialsView(NativeHandle handle) : base(handle)
+    {
+    }
+
+    [Export("initWithCoder:")]
+    public ServerCredentialsView(NSCoder coder) : base(coder)
+    {
+    }
+}
