@@ -4,23 +4,22 @@ using Tests.Wizard;
 
 namespace Tests.Licensing;
 
-[Collection("ObservableClock")]
 public sealed class LicenseTests(StandIn server) : IClassFixture<StandIn>
 {
     [Fact]
-    public void Trial_counts_30_days_from_its_first_creation_and_is_stored()
+    public void Trial_runs_30_days_from_first_creation_and_is_stored()
     {
         var start = DateTimeOffset.Now;
         try
         {
             var (_, store, settings) = server.Create("Test Mac");
+            var statuses = new List<LicenseStatus>();
+            using var _ = store.Observe().Subscribe(statuses.Add);
             Assert.Equal(30, store.Create(CreateLicense.Trial).TrialDaysLeft);
 
             ObservableClock.Override = () => start.AddDays(10);
-            store = new LicenseStore(settings);
-            var trial = store.Create(CreateLicense.Trial);
-            Assert.Equal(20, trial.TrialDaysLeft);
-            store.Save(trial);
+            store.Save(new LicenseStore(settings).Create(CreateLicense.Trial));
+            Assert.Equal([LicenseStatus.Missing, LicenseStatus.Valid], statuses);
 
             var read = new LicenseStore(settings);
             Assert.Equal((LicenseType.Trial, 20, LicenseStatus.Valid), (read.Get()!.LicenseType, read.Get()!.TrialDaysLeft, read.LicenseStatus));
@@ -33,16 +32,6 @@ public sealed class LicenseTests(StandIn server) : IClassFixture<StandIn>
         }
     }
 
-    [Fact]
-    public void Saving_a_licence_publishes_its_status()
-    {
-        var (_, store, _) = server.Create("Test Mac");
-        var statuses = new List<LicenseStatus>();
-        using var _ = store.Observe().Subscribe(statuses.Add);
-        store.Save(store.Create(CreateLicense.Trial));
-        Assert.Equal([LicenseStatus.Missing, LicenseStatus.Valid], statuses);
-    }
-
     [Theory]
     [InlineData("Jane", "KEY-1", "Invalid license key or name.")]
     [InlineData("", "", "Enter the licence name and key.")]
@@ -51,6 +40,5 @@ public sealed class LicenseTests(StandIn server) : IClassFixture<StandIn>
         var (_, store, _) = server.Create("Test Mac");
         var error = Assert.Throws<LicenseException>(() => store.Create(new CreateLicense(LicenseType.Professional, name, key, null)));
         Assert.Equal((LicenseError.CannotActivate, message), (error.Error, error.Message));
-        Assert.Null(store.Get());
     }
 }

@@ -8,201 +8,159 @@ using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.Licensing;
+using ManicTime.Client.ServerCommunication;
 using ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
-using S = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState.ConfigurationState;
-using A = (ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState.ConfigurationState State,
-    ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard.ConfigurationButtons B,
-    ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard.ConfigurationResponseAction R);
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using static ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState.ConfigurationMode;
+using static ManicTime.Client.ConfigurationWizard.ConfigurationSourceView.ConfigurationSource;
 
 namespace Tests.Wizard;
 
-// What the user does on the pages.
+using S = ConfigurationState;
+using A = (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction);
+
 public class User(ConfigurationService service)
 {
-    public ConfigurationService Service = service;
+    public ConfigurationService C = service;
     public ConfigurationSource Source;
     public CreateLicense License = CreateLicense.Trial;
     public string Password = "password";
 }
 
-// The pages, doing what the Mac client's pages do with the service; a refused step throws to stay.
-public abstract class Page(User u) : IConfigurationView
+// Pages call the service as the Mac client's do; a refused step throws.
+public class Page(Func<S, Task<A>> configure, Func<S, bool> skip, Func<S, Task<S>> confirm) : IConfigurationView
 {
-    protected readonly User U = u;
-    protected readonly ConfigurationService Cs = u.Service;
-    public ConfigurationButtons Buttons;
-
     public async Task<ViewConfigurationResult> ConfigureAsync(S s, CancellationToken ct)
     {
-        var (state, buttons, response) = await Configure(s);
-        Buttons = buttons;
-        return Skip(state) ? ViewConfigurationResult.Skip : ViewConfigurationResult.LoadWithConfiguration(buttons, response);
+        var (state, buttons, response) = await configure(s);
+        return skip(state) ? ViewConfigurationResult.Skip : ViewConfigurationResult.LoadWithConfiguration(buttons, response);
     }
 
-    protected abstract Task<A> Configure(S s);
+    public Task<S> ConfirmAsync(S s, CancellationToken ct) => confirm(s);
 
-    protected virtual bool Skip(S s) => false;
+    public static T Refused<T>() => throw new TaskCanceledException();
 
-    public abstract Task<S> ConfirmAsync(S s, CancellationToken ct);
-
-    protected static T Refused<T>() => throw new TaskCanceledException();
+    protected static Task<T> F<T>(T value) => Task.FromResult(value);
 }
 
-public class SourcePage(User u) : Page(u), IConfigurationSourceConfigurationView
-{
-    protected override Task<A> Configure(S s) => Task.FromResult(Cs.ConfigureConfigurationSourceView(s));
-    protected override bool Skip(S s) => s.ConfigurationSourceViewPreferences.Skip;
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) =>
-        Task.FromResult(Cs.ConfirmConfigurationSourceView(s, s.ConfigurationSourceViewPreferences.PredeterminedConfigurationSource ?? U.Source));
-}
+public class SourcePage(User u) : Page(s => F(u.C.ConfigureConfigurationSourceView(s)), s => s.ConfigurationSourceViewPreferences.Skip,
+    s => F(u.C.ConfirmConfigurationSourceView(s, s.ConfigurationSourceViewPreferences.PredeterminedConfigurationSource ?? u.Source))),
+    IConfigurationSourceConfigurationView;
 
-public class CloudPage(User u) : Page(u), ICloudCredentialsConfigurationView
-{
-    protected override Task<A> Configure(S s) => Task.FromResult(Cs.ConfigureCredentialsView(s));
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) => Refused<Task<S>>();
-}
+public class CloudPage(User u) : Page(s => F(u.C.ConfigureCredentialsView(s)), _ => false, _ => Refused<Task<S>>()),
+    ICloudCredentialsConfigurationView;
 
-public class ServerPage(User u, string url) : Page(u), IServerCredentialsConfigurationView
-{
-    protected override Task<A> Configure(S s) => Task.FromResult(Cs.ConfigureServerCredentialsView(s));
-    protected override bool Skip(S s) => s.ServerCredentialsViewPreferences.Skip;
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) => Cs.ConfirmServerCredentialsViewAsync(s, url, "user", U.Password, ct);
-}
+public class ServerPage(User u, string url) : Page(s => F(u.C.ConfigureServerCredentialsView(s)),
+    s => s.ServerCredentialsViewPreferences.Skip, s => u.C.ConfirmServerCredentialsViewAsync(s, url, "user", u.Password, default)),
+    IServerCredentialsConfigurationView;
 
-public class DevicePage(User u) : Page(u), IDeviceSelectionConfigurationView
-{
-    protected override Task<A> Configure(S s) => Cs.ConfigureDeviceSelectionViewAsync(false, s, default);
-    protected override bool Skip(S s) => s.DeviceSelectionViewPreferences.ShowPrompt == null ? s.DeviceSelectionViewPreferences.Skip : Refused<bool>();
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) =>
-        Task.FromResult(Cs.ConfirmDeviceSelectionView(s, false, null, s.DeviceSelectionViewPreferences));
-}
+public class DevicePage(User u) : Page(s => u.C.ConfigureDeviceSelectionViewAsync(false, s, default),
+    s => s.DeviceSelectionViewPreferences is { ShowPrompt: null } p ? p.Skip : Refused<bool>(),
+    s => F(u.C.ConfirmDeviceSelectionView(s, false, null, s.DeviceSelectionViewPreferences))), IDeviceSelectionConfigurationView;
 
-public class PublishPage(User u) : Page(u), IPublishSettingsConfigurationView
+public class PublishPage(User u) : Page(s => u.C.ConfigurePublishSettingsViewAsync(s, default), s => s.PublishSettingsViewPreferences.Skip,
+    s => F(u.C.ConfirmPublishSettingsView(s, s.PublishSettingsViewPreferences.AvailableTimelines.ToArray(), true, false))),
+    IPublishSettingsConfigurationView
 {
     public ConfigurationResponseAction? CustomResponseAction { get; set; }
-    protected override Task<A> Configure(S s) => Cs.ConfigurePublishSettingsViewAsync(s, default);
-    protected override bool Skip(S s) => s.PublishSettingsViewPreferences.Skip;
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) =>
-        Task.FromResult(Cs.ConfirmPublishSettingsView(s, s.PublishSettingsViewPreferences.AvailableTimelines.ToArray(), true, false));
 }
 
-public class LicensePage(User u) : Page(u), ILocalLicenseConfigurationView
-{
-    protected override Task<A> Configure(S s) => Task.FromResult(Cs.ConfigureLocalLicenseView(s));
-    protected override bool Skip(S s) => s.LocalLicenseViewPreferences.Skip;
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) =>
-        Cs.ConfirmLocalLicenseView(s, U.License) is (var state, null) ? Task.FromResult(state) : Refused<Task<S>>();
-}
+public class LicensePage(User u) : Page(s => F(u.C.ConfigureLocalLicenseView(s)), s => s.LocalLicenseViewPreferences.Skip,
+    s => u.C.ConfirmLocalLicenseView(s, u.License) is (var state, null) ? F(state) : Refused<Task<S>>()),
+    ILocalLicenseConfigurationView;
 
-public class FinishPage(User u) : Page(u), IFinishConfigurationView
-{
-    protected override async Task<A> Configure(S s) =>
-        await Cs.ConfigureFinishConfigurationViewAsync(s, default) is var a && a.State.FinishViewPreferences.LicenseError == null ? a : Refused<A>();
-    protected override bool Skip(S s) => s.FinishViewPreferences.Skip;
-    public override Task<S> ConfirmAsync(S s, CancellationToken ct) => Task.FromResult(s);
-}
+public class FinishPage(User u) : Page(s => u.C.ConfigureFinishConfigurationViewAsync(s, default),
+    s => s.FinishViewPreferences is { LicenseError: null } p ? p.Skip : Refused<bool>(), F), IFinishConfigurationView;
 
 public sealed class WizardTests(StandIn server) : IClassFixture<StandIn>
 {
-    private (ConfigurationService Service, LicenseStore Store, Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings Settings) _env;
-    private ConfigurationControllerState _wizard;
+    private (ConfigurationService Service, LicenseStore Store, GlobalAppSettings Settings) _env;
+    private ConfigurationControllerState _w;
     private IConfigurationView _page;
     private User _user;
 
-    private async Task Open(ConfigurationMode mode, bool licensed = false, bool configured = false)
+    // Server configured; a trial past the first run.
+    private async Task Open(ConfigurationMode mode)
     {
         _env = server.Create("Test Mac");
         using (var user = await _env.Settings.GetUpdaterAsync())
         {
-            foreach (var (key, value) in configured ? new[] { ("id", "s1"), ("url", server.Url + "/server"), ("credentials.userName", "user"), ("credentials.password", "password") } : [])
+            foreach (var (key, value) in new[] { ("id", "s1"), ("url", server.Url + "/server"), ("credentials.userName", "user"), ("credentials.password", "password") })
                 user.Update("server." + key, value);
             await user.CommitAsync();
         }
-        if (licensed)
+        if (mode != FirstRun)
             _env.Store.Save(_env.Store.Create(CreateLicense.Trial));
         var u = _user = new User(_env.Service);
         // In the shell's order.
-        _wizard = ConfigurationControllerState.Create(_env.Service.InitializeState(mode, ConfigurationOpenReason.Default),
+        _w = ConfigurationControllerState.Create(_env.Service.InitializeState(mode, default),
             [() => new SourcePage(u), () => new LicensePage(u), () => new CloudPage(u), () => new DevicePage(u), () => new PublishPage(u),
                 () => new ServerPage(u, server.Url + "/server"), () => new FinishPage(u)]);
     }
 
     private async Task<string> Step(ConfigurationRequestAction action = ConfigurationRequestAction.NextStep)
     {
-        (var response, _page, _wizard) = await _wizard.CurrentView.OnRequestNextStepAsync(action);
+        (var response, _page, _w) = await _w.CurrentView.OnRequestNextStepAsync(action);
         return response != ConfigurationResponseAction.Next ? $"{response}"
-            : $"{_page.GetType().Name[..^4]} {_wizard.ButtonConfiguration}" + (_page is LicensePage ? $" {_wizard.State.LocalLicenseViewPreferences.Message}" : "");
-    }
-
-    // Next until the wizard ends; a refused step (same page again) is answered with Cancel.
-    private async Task<string> Walk(ConfigurationSource source)
-    {
-        _user.Source = source;
-        var steps = new List<string> { await Step() };
-        while (steps[^1].Contains(' '))
-            steps.Add(await Step(steps.Count > 1 && steps[^1] == steps[^2] ? ConfigurationRequestAction.Cancel : ConfigurationRequestAction.NextStep));
-        return string.Join(", ", steps);
+            : $"{_page.GetType().Name[..^4]} {_w.ButtonConfiguration}{(_page is LicensePage ? " " + _w.State.LocalLicenseViewPreferences.Message : "")}";
     }
 
     [Theory]
-    [InlineData(ConfigurationMode.FirstRun, ConfigurationSource.Local, false, "Source NextCloseWindow, License NextCloseWindow None, Finish OkHidden, Finish")]
-    [InlineData(ConfigurationMode.FirstRun, ConfigurationSource.Web, true, "Source NextCloseWindow, Cloud NextCloseWindow, Cloud NextCloseWindow, Cancel")]
-    [InlineData(ConfigurationMode.EditLicense, null, true, "License OkCancel LicenseOnServerIsInvalid, Finish")]
-    [InlineData(ConfigurationMode.SetupLocalForExistingServer, null, true, "License NextCancel LicenseOnServerIsInvalid, Finish OkHidden, Finish")]
-    [InlineData(ConfigurationMode.SetupLocalOrServer, ConfigurationSource.Local, false, "Source NextCancel, Finish OkHidden, Finish")]
+    [InlineData(FirstRun, Local, false, "Source NextCloseWindow, License NextCloseWindow None, Finish OkHidden, Finish")]
+    [InlineData(FirstRun, Web, true, "Source NextCloseWindow, Cloud NextCloseWindow, Cloud NextCloseWindow, Cancel")]
+    [InlineData(EditLicense, null, true, "License OkCancel LicenseOnServerIsInvalid, Finish")]
+    [InlineData(SetupLocalForExistingServer, null, true, "License NextCancel LicenseOnServerIsInvalid, Finish OkHidden, Finish")]
+    [InlineData(SetupLocalOrServer, Local, false, "Source NextCancel, Finish OkHidden, Finish")]
     public async Task Each_mode_walks_its_pages(ConfigurationMode mode, ConfigurationSource source, bool serverKept, string walk)
     {
-        await Open(mode, mode != ConfigurationMode.FirstRun, configured: true);
-        Assert.Equal(walk, await Walk(source));
+        await Open(mode);
+        _user.Source = source;
+        // A refused step (same page again) gets Cancel.
+        var steps = new List<string> { await Step() };
+        while (steps[^1].Contains(' '))
+            steps.Add(await Step(steps is [.., var a, var b] && a == b ? ConfigurationRequestAction.Cancel : default));
+        Assert.Equal(walk, string.Join(", ", steps));
         Assert.Equal(serverKept, _env.Settings.GetSnapshot().Get("server.id") == "s1");
     }
 
     [Fact]
-    public async Task First_run_with_a_server_tests_it_and_saves_device_and_publish_settings()
+    public async Task First_run_with_a_server_saves_it()
     {
-        await Open(ConfigurationMode.FirstRun);
-        await Step();
-        _user.Source = ConfigurationSource.Server;
+        await Open(FirstRun);
+        _user.Source = Server;
         _user.Password = "wrong";
-        Assert.Equal("Server NextCloseWindow", await Step());
-        Assert.Equal("Server NextCloseWindow", await Step());
+        Assert.Equal("Source NextCloseWindow, Server NextCloseWindow, Server NextCloseWindow", string.Join(", ", [await Step(), await Step(), await Step()]));
         _user.Password = "password";
-        Assert.Equal("Device NextCloseWindow", await Step());
-        Assert.Equal("Office Mac", Assert.Single(_wizard.State.DeviceSelectionViewPreferences.Environments).DisplayName);
-        Assert.Equal("Publish NextCloseWindow", await Step());
-        var publish = _wizard.State.PublishSettingsViewPreferences;
-        Assert.Equal((3, true, true), (publish.AvailableTimelines.Count(), publish.ShowPublishScreenshots, publish.ShowTagMergeWarning));
+        Assert.Equal("Device NextCloseWindow, Publish NextCloseWindow", string.Join(", ", [await Step(), await Step()]));
+        var (devices, publish) = (_w.State.DeviceSelectionViewPreferences, _w.State.PublishSettingsViewPreferences);
+        Assert.Equal(("Office Mac", 3, true, true), (Assert.Single(devices.Environments).DisplayName, publish.AvailableTimelines.Count(),
+            publish.ShowPublishScreenshots, publish.ShowTagMergeWarning));
         ((PublishPage)_page).CustomResponseAction = ConfigurationResponseAction.ShowEditServer;
-        Assert.Equal("Server NextCloseWindow", await Step(ConfigurationRequestAction.Cancel));
-        Assert.Equal("Device NextCloseWindow, Publish NextCloseWindow, License NextCloseWindow LicenseOnServerIsInvalid, Finish OkHidden, Finish",
-            string.Join(", ", [await Step(), await Step(), await Step(), await Step(), await Step()]));
+        Assert.Equal("Server NextCloseWindow, Device NextCloseWindow, Publish NextCloseWindow, License NextCloseWindow LicenseOnServerIsInvalid, Finish OkHidden, Finish",
+            string.Join(", ", [await Step(ConfigurationRequestAction.Cancel), await Step(), await Step(), await Step(), await Step(), await Step()]));
         var saved = _env.Settings.GetSnapshot();
-        Assert.Equal((server.Url + "/server", "Test Mac", "true"), (saved.Get("server.url"), saved.Get("server.deviceName"), saved.Get("server.publishScreenshots")));
+        Assert.Equal((server.Url + "/server", "Test Mac", "true", LicenseType.Trial), (saved.Get("server.url"), saved.Get("server.deviceName"),
+            saved.Get("server.publishScreenshots"), _env.Store.Get()!.LicenseType));
         Assert.Contains("ManicTime/Tags", saved.Get("server.publishTimelines"));
-        Assert.Equal(LicenseType.Trial, _env.Store.Get()!.LicenseType);
     }
 
     [Theory]
     [InlineData("wrong", "/server", "Server.Unauthorized")]
     [InlineData("password", "/nothing", "Server.Unreachable")]
-    public async Task Server_credentials_errors_carry_their_code(string password, string path, string code)
-    {
-        await Open(ConfigurationMode.FirstRun);
-        var e = await Assert.ThrowsAnyAsync<Exception>(() =>
-            _env.Service.ConfirmServerCredentialsViewAsync(_wizard.State, server.Url + path, "user", password, default));
-        Assert.Equal(code, Oblatix.ManicTime.Shared.ExceptionInfo.Create(e).ErrorCodeInfo!.Code);
-    }
+    public async Task Server_errors_carry_their_code(string password, string path, string code) => Assert.Equal(code, ExceptionInfo.Create(
+        await Assert.ThrowsAnyAsync<Exception>(() => new TestServerConnection().TestAsync(server.Url + path, "user", password, default))).ErrorCodeInfo!.Code);
 
     [Theory]
     [InlineData("Home Mac", DeviceSelectionDialogPrompt.DeviceExists, null)]
     [InlineData("Office Mac", DeviceSelectionDialogPrompt.DeviceAlreadyPublished, "env-1")]
-    public async Task A_device_of_the_same_name_prompts_and_is_taken_over_once_acknowledged(string device, DeviceSelectionDialogPrompt prompt, string? takeover)
+    public async Task Device_of_same_name_prompts(string device, DeviceSelectionDialogPrompt prompt, string? takeover)
     {
         var service = server.Create(device).Service;
-        var state = service.ConfirmConfigurationSourceView(service.InitializeState(ConfigurationMode.FirstRun, default), ConfigurationSource.Server);
+        var state = service.ConfirmConfigurationSourceView(service.InitializeState(FirstRun, default), Server);
         await service.ConfirmServerCredentialsViewAsync(state, server.Url + "/server", "user", "password", default);
         Assert.Equal(prompt, (await service.ConfigureDeviceSelectionViewAsync(false, state, default)).State.DeviceSelectionViewPreferences.ShowPrompt);
-        Assert.Equal(takeover != null, (await service.ConfigureDeviceSelectionViewAsync(true, state, default)).State.DeviceSelectionViewPreferences.Skip);
-        Assert.Equal(takeover, state.TakeoverEnvironmentId);
+        await service.ConfigureDeviceSelectionViewAsync(true, state, default);
+        Assert.Equal((takeover != null, takeover), (state.DeviceSelectionViewPreferences.Skip, state.TakeoverEnvironmentId));
     }
 }

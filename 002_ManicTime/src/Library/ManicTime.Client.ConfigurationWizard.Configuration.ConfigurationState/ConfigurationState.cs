@@ -14,7 +14,6 @@ public enum ConfigurationMode
     FirstRun,
     EditLicense,
     SetupLocalOrServer,
-    // Keep the configured server, choose a local licence.
     SetupLocalForExistingServer
 }
 
@@ -25,19 +24,13 @@ public enum ConfigurationOpenReason
     Explicit
 }
 
-/// <summary>
-/// What the wizard has gathered. ConfigurationService fills it in place: Configure… sets a page's
-/// preferences, Confirm… its choice; the finish saves it.
-/// </summary>
+// What the wizard gathers; ConfigurationService fills it in place, the finish saves it.
 public class ConfigurationState(ConfigurationMode mode, ConfigurationOpenReason openReason)
 {
     public ConfigurationMode Mode { get; } = mode;
 
-    public ConfigurationOpenReason OpenReason { get; } = openReason;
-
     public ConfigurationSource? Source { get; internal set; }
 
-    // The stored licence when the wizard opened, and the one chosen now.
     public License? CurrentLicense { get; internal init; }
 
     public License? License { get; internal set; }
@@ -56,7 +49,6 @@ public class ConfigurationState(ConfigurationMode mode, ConfigurationOpenReason 
 
     public string? DeviceName { get; internal set; }
 
-    // This device's entry on the server, taken over with the user's consent.
     public string? TakeoverEnvironmentId { get; internal set; }
 
     public bool TagMergeWarning { get; internal set; }
@@ -65,7 +57,7 @@ public class ConfigurationState(ConfigurationMode mode, ConfigurationOpenReason 
 
     public bool PublishScreenshots { get; internal set; }
 
-    // Whether this run may set or remove the server; whether it sets one up; whether the client will use one.
+    // May this run set or remove the server; does it set one up; will the client use one.
     public bool ChangesServer => Mode is ConfigurationMode.FirstRun or ConfigurationMode.SetupLocalOrServer;
 
     public bool NewServer => ChangesServer && Source == ConfigurationSource.Server;

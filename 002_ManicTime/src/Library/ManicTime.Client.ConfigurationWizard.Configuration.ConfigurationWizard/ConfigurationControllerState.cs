@@ -12,10 +12,8 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard
 using State = ConfigurationState.ConfigurationState;
 using Step = (ConfigurationResponseAction, IConfigurationView, ConfigurationControllerState);
 
-/// <summary>
-/// Where the wizard is; each step gives a new one. Pages are visited in Flow's order, whatever the order of
-/// the factories. A page tells from the state whether it is skipped; a skipped page still confirms its preset.
-/// </summary>
+// Where the wizard is. Pages are visited in Flow's order, whatever the factories' order; a page tells from
+// the state whether it is skipped, and a skipped page still confirms its preset.
 public sealed class ConfigurationControllerState
 {
     private static readonly Type[] Flow =
@@ -34,36 +32,35 @@ public sealed class ConfigurationControllerState
         (_pages, State, _index, View) = (pages, state, index, view);
         ButtonConfiguration = result?.Buttons;
         _last = result?.ResponseAction == ConfigurationResponseAction.Finish;
-        CurrentView = new ConfigurationStep(this);
     }
 
     public State State { get; }
 
-    // The page shown; null before the first step.
     internal IConfigurationView? View { get; }
 
-    public ConfigurationStep CurrentView { get; }
+    // The shell asks the current step for the next one.
+    public ConfigurationControllerState CurrentView => this;
 
     public ConfigurationButtons? ButtonConfiguration { get; }
 
     public static ConfigurationControllerState Create(State state, Func<IConfigurationView>[] views) =>
         new(new Pages(views), state, -1, null, null);
 
-    internal async Task<Step> OnRequestNextStepAsync(ConfigurationRequestAction action)
+    public async Task<Step> OnRequestNextStepAsync(ConfigurationRequestAction action)
     {
         try
         {
-            // The app's IOverrideResponseAction: a page's cancel may mean "edit the server".
+            // The app's IOverrideResponseAction: a cancel that means "back to the server page" (2).
             if (action == ConfigurationRequestAction.Cancel)
                 return View?.GetType().GetProperty("CustomResponseAction")?.GetValue(View) is ConfigurationResponseAction.ShowEditServer
-                    ? await WalkAsync(State, Array.IndexOf(Flow, typeof(IServerCredentialsConfigurationView))).ConfigureAwait(false)
+                    ? await WalkAsync(State, 2).ConfigureAwait(false)
                     : (ConfigurationResponseAction.Cancel, View, this);
             var state = View == null ? State : await View.ConfirmAsync(State, default).ConfigureAwait(false);
             return _last ? (ConfigurationResponseAction.Finish, View, this) : await WalkAsync(state, _index + 1).ConfigureAwait(false);
         }
         catch (Exception e) when (View != null)
         {
-            // The page cancelled the step (refused licence, prompt answered No, failed check): stay on it.
+            // The page cancelled the step: stay on it.
             if (e is not OperationCanceledException)
                 ApplicationLog.WriteError(e);
             return (ConfigurationResponseAction.Next, View, this);
@@ -74,7 +71,7 @@ public sealed class ConfigurationControllerState
     {
         for (var i = from; i < Flow.Length; i++)
         {
-            // The cloud page can't skip itself: it is visited for the cloud source only.
+            // The cloud page can't skip itself.
             if (i == 1 && state.Source != ConfigurationSource.Web || _pages.Get(Flow[i]) is not { } page)
                 continue;
             var result = await page.ConfigureAsync(state, default).ConfigureAwait(false);
@@ -105,11 +102,4 @@ public sealed class ConfigurationControllerState
             return null;
         }
     }
-}
-
-// The wizard's current step, which the shell asks for the next one.
-public sealed class ConfigurationStep(ConfigurationControllerState owner)
-{
-    public Task<(ConfigurationResponseAction, IConfigurationView, ConfigurationControllerState)> OnRequestNextStepAsync(
-        ConfigurationRequestAction action) => owner.OnRequestNextStepAsync(action);
 }

@@ -7,7 +7,6 @@ public enum ConfigurationResponseAction
     Next,
     Finish,
     Cancel,
-    // A page's cancel that goes back to the server's address and user.
     ShowEditServer
 }
 
@@ -28,29 +27,23 @@ public enum ConfigurationRequestAction
     Cancel
 }
 
-// A page's answer: skip it, or show it with these buttons; its positive button leads to ResponseAction.
-public sealed class ViewConfigurationResult
+// Skip the page, or show it with these buttons; the positive one leads to ResponseAction.
+public sealed record ViewConfigurationResult(bool IsSkip, ConfigurationButtons Buttons, ConfigurationResponseAction ResponseAction)
 {
-    public static ViewConfigurationResult Skip { get; } = new() { IsSkip = true };
-
-    public bool IsSkip { get; private init; }
-
-    public ConfigurationButtons Buttons { get; private init; }
-
-    public ConfigurationResponseAction ResponseAction { get; private init; }
+    public static ViewConfigurationResult Skip { get; } = new(true, default, default);
 
     public static ViewConfigurationResult LoadWithConfiguration(ConfigurationButtons buttons, ConfigurationResponseAction action) =>
-        new() { Buttons = buttons, ResponseAction = action };
+        new(false, buttons, action);
 }
 
-// A wizard page. It cancels a step (the wizard stays on it) by throwing OperationCanceledException.
+// A page; it cancels a step (and stays) by throwing OperationCanceledException.
 public interface IConfigurationView
 {
     Task<ViewConfigurationResult> ConfigureAsync(State state, CancellationToken cancellationToken);
 
     Task<State> ConfirmAsync(State state, CancellationToken cancellationToken);
 
-    // A page that presses Next itself (the app's OverridesNextCommand) says so: Next stays disabled.
+    // A page that presses Next itself (OverridesNextCommand) keeps Next disabled.
     Task OnActivatedAsync(Action<bool> overrideNextStepCommand)
     {
         if (GetType().GetProperty("OverridesNextCommand")?.GetValue(this) is true)
@@ -59,5 +52,4 @@ public interface IConfigurationView
     }
 }
 
-// Kept by the wizard window.
 public class ConfigurationWizardController;

@@ -10,7 +10,6 @@ public enum DeviceSelectionDialogPrompt
     DeviceAlreadyPublished
 }
 
-// A device that has sent data to the server.
 public record ServerEnvironment(string EnvironmentId, string DisplayName, DateTimeOffset LastUpdateTime);
 
 public record DeviceSelectionViewPreferences(

@@ -5,7 +5,6 @@ namespace ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 
 public interface ILocalLicenseConfigurationView : IConfigurationView;
 
-// PredeterminedLicense: what a skipped page confirms; null keeps the licence.
 public record LocalLicenseViewPreferences(
     bool Skip,
     License? License,

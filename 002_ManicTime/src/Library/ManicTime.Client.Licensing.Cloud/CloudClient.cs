@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Duende.IdentityModel.OidcClient;
@@ -9,7 +8,7 @@ using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace ManicTime.Client.Licensing.Cloud;
 
-// Signs in to the cloud (OpenID Connect, code flow with PKCE) at webClient.cloudAuthority.
+// OpenID Connect sign-in (code flow, PKCE) at webClient.cloudAuthority.
 public class CloudClient(GlobalAppSettings settings)
 {
     public Task<LoginResult> LoginAsync(IBrowser browser, string redirectUri, CancellationToken ct)
@@ -17,7 +16,7 @@ public class CloudClient(GlobalAppSettings settings)
         var snapshot = settings.GetSnapshot();
         return new OidcClient(new OidcClientOptions
         {
-            Authority = snapshot.CloudAuthority(), ClientId = snapshot.CloudClientId(), RedirectUri = redirectUri,
+            Authority = snapshot.CloudAuthority(), ClientId = snapshot.Get("webClient.cloudClientId"), RedirectUri = redirectUri,
             Scope = "openid profile email offline_access", Browser = browser
         }).LoginAsync(new LoginRequest(), ct);
     }
@@ -30,7 +29,7 @@ public class CloudLicense(string? email)
 
 public static class CloudLicenseWebTokenReader
 {
-    // A subscription's licence data is its access token, a JWT; the "email" claim names the account.
+    // Licence data is the access token, a JWT with an "email" claim.
     public static CloudLicense Read(string licenseData)
     {
         var payload = (licenseData.Split('.') is [_, var p, ..] ? p : "e30").Replace('-', '+').Replace('_', '/');
@@ -41,16 +40,16 @@ public static class CloudLicenseWebTokenReader
 
 public class CloudLicenseService(GlobalAppSettings settings, ILR lr, HttpClient? http = null)
 {
-    private readonly HttpClient _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+    private readonly HttpClient _http = http ?? new HttpClient();
 
     public CloudLicense? GetLicense() =>
         lr.Get() is { LicenseType: LicenseType.Subscription } license ? CloudLicenseWebTokenReader.Read(license.LicenseData) : null;
 
-    // The signed-in account's subscription; a refusal throws with ErrorCode "Cloud.NoSubscription".
+    // A refusal throws with ErrorCode Cloud.NoSubscription.
     public async Task<License> GetSubscriptionLicenseAsync(CloudAuthorizationData data, CancellationToken ct)
     {
         using var request = new HttpRequestMessage(HttpMethod.Get, settings.GetSnapshot().CloudAuthority() + "/api/subscription");
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", data.AccessToken);
+        request.Headers.Authorization = new("Bearer", data.AccessToken);
         using var response = await _http.SendAsync(request, ct).ConfigureAwait(false);
         if (!response.IsSuccessStatusCode)
             throw new InvalidOperationException("The account has no cloud subscription.") { Data = { ["ErrorCode"] = "Cloud.NoSubscription" } };

@@ -38,7 +38,7 @@ public interface ILR
 
 public interface ILU
 {
-    // A trial (days counted from its first creation) or an activated key; throws LicenseException.
+    // A trial or an activated key; throws LicenseException.
     License Create(CreateLicense createLicense);
 
     // Stores the licence and publishes its status.
@@ -64,7 +64,6 @@ public class LicenseException(LicenseError error, string message) : Exception(me
 
 public class License
 {
-    // The licence last read or stored.
     public static License Current { get; internal set; }
 
     public LicenseType LicenseType { get; internal init; }
@@ -73,10 +72,9 @@ public class License
 
     public string LicenseKey { get; internal init; } = string.Empty;
 
-    // From the licence service; for a subscription the access token.
+    // For a subscription: the access token.
     public string LicenseData { get; internal init; } = string.Empty;
 
-    // For a subscription: when it renews.
     public DateTime? FreeUpgradeExpirationDate { get; internal init; }
 
     public int TrialDaysLeft { get; internal init; }

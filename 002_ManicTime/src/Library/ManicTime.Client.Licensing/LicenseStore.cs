@@ -7,10 +7,7 @@ using Oblatix.ManicTime.Shared.ObservableClocks;
 
 namespace ManicTime.Client.Licensing;
 
-/// <summary>
-/// The licence in &lt;data folder&gt;/License/license.json. The file keeps the trial's first day whatever
-/// licence is chosen later, so a trial is never extended.
-/// </summary>
+// The licence in <data folder>/License/license.json, which keeps the trial's first day whatever licence follows.
 public class LicenseStore : ILR, ILU, IObservableLicenseStatus
 {
     private const int TrialDays = 30;
@@ -21,11 +18,10 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
     public LicenseStore(GlobalAppSettings settings, HttpClient? http = null)
     {
         _settings = settings;
-        _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        _http = http ?? new HttpClient();
         _status = new BehaviorSubject<LicenseStatus>(LicenseStatus);
     }
 
-    // Read each time: a trial runs out with the days alone.
     public LicenseStatus LicenseStatus => License.StatusOf(Get());
 
     public IObservable<LicenseStatus> Observe() => _status.DistinctUntilChanged();
@@ -40,15 +36,14 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
         };
     }
 
-    public string? GetLicenseString() =>
-        Get() is { } l ? l.LicenseType == LicenseType.Trial ? $"Trial, {l.TrialDaysLeft} days left" : $"{l.LicenseType} {l.Name}" : null;
+    public string? GetLicenseString() => Get() is { } l ? $"{l.LicenseType} {l.Name} {l.TrialDaysLeft}" : null;
 
     public License Create(CreateLicense createLicense)
     {
         if (createLicense.Type == LicenseType.Professional)
             return Activate(createLicense.Name, createLicense.Key);
         if (createLicense.Type != LicenseType.Trial)
-            throw new ArgumentOutOfRangeException(nameof(createLicense), createLicense.Type, "Only a trial or a key can be entered.");
+            throw new ArgumentOutOfRangeException(nameof(createLicense));
         lock (_http)
         {
             var stored = Read();
@@ -86,7 +81,7 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
             }
             catch (Exception e) when (e is HttpRequestException or TaskCanceledException or JsonException)
             {
-                answer = new Activation(false, "The licence service can't be reached: " + e.Message);
+                answer = new Activation(false, e.Message);
             }
         }
         if (answer is not { Activated: true })
@@ -99,9 +94,7 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
 
     private string FilePath => Path.Combine(_settings.GetSnapshot().DataDir(), "License", "license.json");
 
-    private Stored Read() => File.Exists(FilePath)
-        ? JsonSerializer.Deserialize<Stored>(File.ReadAllText(FilePath), JsonSerializerOptions.Web) ?? new Stored()
-        : new Stored();
+    private Stored Read() => File.Exists(FilePath) ? JsonSerializer.Deserialize<Stored>(File.ReadAllText(FilePath), JsonSerializerOptions.Web)! : new();
 
     private void Write(Stored stored)
     {

@@ -1,18 +1,14 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 
 namespace ManicTime.Client.ServerCommunication;
 
-/// <summary>
-/// Calls the data server with Basic credentials. Errors carry Data["ErrorCode"]: "Server.Unauthorized" when
-/// the credentials are refused, "Server.Unreachable" when no data server answers at that address.
-/// </summary>
+// Calls the data server with Basic credentials; errors carry Data["ErrorCode"] Server.Unauthorized or Server.Unreachable.
 public class TestServerConnection(HttpClient? http = null)
 {
-    private readonly HttpClient _http = http ?? new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+    private readonly HttpClient _http = http ?? new HttpClient();
 
     public Task TestAsync(string url, string userName, string password, CancellationToken ct) =>
         GetAsync<JsonElement>(url, userName, password, "api/me", ct);
@@ -28,14 +24,14 @@ public class TestServerConnection(HttpClient? http = null)
         }
         catch (Exception e) when (!ct.IsCancellationRequested)
         {
-            throw Error($"The server at {url} can't be reached.", "Server.Unreachable", e);
+            throw Error($"{url} can't be reached.", "Server.Unreachable", e);
         }
         using (response)
         {
             if (response.StatusCode == HttpStatusCode.Unauthorized)
-                throw Error("The server refused the user name or password.", "Server.Unauthorized");
+                throw Error("Wrong user name or password.", "Server.Unauthorized");
             if (!response.IsSuccessStatusCode)
-                throw Error($"No data server answers at {url}.", "Server.Unreachable");
+                throw Error($"No data server at {url}.", "Server.Unreachable");
             return (await response.Content.ReadFromJsonAsync<T>(JsonSerializerOptions.Web, ct).ConfigureAwait(false))!;
         }
     }

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Synchronization;
 
-/// <summary>A timeline the data server accepts, by its schema name.</summary>
+// A timeline the data server accepts.
 public class SettingsServerTimeline
 {
     public string SchemaName { get; init; } = string.Empty;

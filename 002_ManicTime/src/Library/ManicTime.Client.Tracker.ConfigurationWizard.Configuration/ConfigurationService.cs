@@ -2,6 +2,7 @@ using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 using ManicTime.Client.ConfigurationWizard.ConfigurationSourceView;
 using ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
+using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.Cloud;
 using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
@@ -14,15 +15,10 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 
 using Answer = (ConfigurationState State, ConfigurationButtons Buttons, ConfigurationResponseAction Response);
 using Context = ConfigurationSourceViewPreferences.ConfigurationSourceContext;
-using Message = ManicTime.Client.ConfigurationWizard.LocalLicenseView.LocalLicenseViewPreferences.LocalLicenseMessage;
+using Message = LocalLicenseViewPreferences.LocalLicenseMessage;
 
-/// <summary>
-/// The wizard's rules. Configure… sets a page's preferences in the state and answers its buttons and the
-/// response of its positive button; Confirm… takes the page's choice. Server pages show when a server is set
-/// up. Another device of this device's name on the server: without data → DeviceExists, with data →
-/// DeviceAlreadyPublished, taken over once acknowledged. The licence page is skipped for the cloud and, when
-/// setting up, while a licence is valid. The finish saves unless no valid licence would be left.
-/// </summary>
+// The wizard's rules: Configure… sets a page's preferences in the state and answers its buttons and the
+// response of its positive button; Confirm… takes the page's choice.
 public class ConfigurationService(
     GlobalAppSettings settings, ILR lr, ILU lu, TestServerConnection server, CloudLicenseService cloudLicenseService)
 {
@@ -35,8 +31,7 @@ public class ConfigurationService(
         {
             CurrentLicense = lr.Get(), ServerId = configured?.Id, ServerUrl = configured?.Url, UserName = basic?.UserName,
             Password = basic?.Password, EnvironmentId = configured?.EnvironmentId,
-            DeviceName = snapshot.Get("server.deviceName") is { Length: > 0 } name ? name : Environment.MachineName,
-            PublishScreenshots = snapshot.Get<bool>("server.publishScreenshots")
+            DeviceName = snapshot.Get("server.deviceName") is { Length: > 0 } name ? name : Environment.MachineName
         };
     }
 
@@ -82,6 +77,8 @@ public class ConfigurationService(
         return state;
     }
 
+    // Another device of this name on the server: without data DeviceExists; with data DeviceAlreadyPublished,
+    // taken over once acknowledged.
     public async Task<Answer> ConfigureDeviceSelectionViewAsync(bool acknowledgeTakeoverPrompt, ConfigurationState state, CancellationToken ct)
     {
         if (!state.NewServer || state.TakeoverEnvironmentId != null)
@@ -150,12 +147,13 @@ public class ConfigurationService(
         if (!state.NewServer)
             return state;
         if (requireTimeline && timelines.Length == 0)
-            throw new ArgumentException("Choose at least one timeline.", nameof(timelines));
+            throw new ArgumentException("No timeline chosen.");
         state.PublishTimelines = timelines;
         state.PublishScreenshots = publishScreenshots && state.PublishSettingsViewPreferences.ShowPublishScreenshots;
         return state;
     }
 
+    // Skipped for the cloud and, when setting up, while a licence (local or the server's) is valid.
     public Answer ConfigureLocalLicenseView(ConfigurationState state)
     {
         var license = state.License ?? state.CurrentLicense;
@@ -183,6 +181,7 @@ public class ConfigurationService(
         }
     }
 
+    // Saves the run unless no valid licence would be left (LicenseError).
     public async Task<Answer> ConfigureFinishConfigurationViewAsync(ConfigurationState state, CancellationToken ct)
     {
         var license = state.License ?? state.CurrentLicense;

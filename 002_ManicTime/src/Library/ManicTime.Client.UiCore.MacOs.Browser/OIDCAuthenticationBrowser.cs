@@ -16,7 +16,6 @@ public class OIDCAuthenticationBrowser(Action<string> openUrl, CancellationToken
         using var listener = new HttpListener();
         listener.Prefixes.Add(options.EndUrl.TrimEnd('/') + "/");
         listener.Start();
-        // The account signed in before is offered again.
         openUrl(email == null ? options.StartUrl : options.StartUrl + "&login_hint=" + Uri.EscapeDataString(email));
         try
         {
