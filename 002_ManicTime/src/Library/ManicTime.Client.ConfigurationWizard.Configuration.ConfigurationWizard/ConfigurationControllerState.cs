@@ -50,9 +50,9 @@ public sealed class ConfigurationControllerState
     {
         try
         {
-            // The app's IOverrideResponseAction: a cancel that means "back to the server page" (2).
+            // A cancel that means "back to the server page" (2).
             if (action == ConfigurationRequestAction.Cancel)
-                return View?.GetType().GetProperty("CustomResponseAction")?.GetValue(View) is ConfigurationResponseAction.ShowEditServer
+                return View?.CustomResponseAction is ConfigurationResponseAction.ShowEditServer
                     ? await WalkAsync(State, 2).ConfigureAwait(false)
                     : (ConfigurationResponseAction.Cancel, View, this);
             var state = View == null ? State : await View.ConfirmAsync(State, default).ConfigureAwait(false);

@@ -43,13 +43,8 @@ public interface IConfigurationView
 
     Task<State> ConfirmAsync(State state, CancellationToken cancellationToken);
 
-    // A page that presses Next itself (OverridesNextCommand) keeps Next disabled.
-    Task OnActivatedAsync(Action<bool> overrideNextStepCommand)
-    {
-        if (GetType().GetProperty("OverridesNextCommand")?.GetValue(this) is true)
-            overrideNextStepCommand(true);
-        return Task.CompletedTask;
-    }
+    // Set by a page whose cancel means another response (ShowEditServer: back to the server page).
+    ConfigurationResponseAction? CustomResponseAction => null;
 }
 
 public class ConfigurationWizardController;
