@@ -17,6 +17,10 @@ public class NSApplication : NSResponder
 
     public static void Init() => _ = SharedApplication;
 
+    public void ActivateIgnoringOtherApps(bool flag)
+    {
+    }
+
     // Loads Info.plist's NSMainNibFile (it holds the delegate), calls DidFinishLaunching and runs the main loop on this
     // thread, while standard input drives the Screen, until Terminate.
     public static void Main(string[] args)

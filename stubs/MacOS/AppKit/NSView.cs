@@ -230,8 +230,15 @@ public class NSWindow : NSResponder
         }
     }
 
+    // Asked by PerformClose (the close button), not by Close.
+    public Func<NSObject, bool>? WindowShouldClose { get; set; }
+
     [Export("performClose:")]
-    public virtual void PerformClose(NSObject? sender) => Close();
+    public virtual void PerformClose(NSObject? sender)
+    {
+        if (WindowShouldClose?.Invoke(sender ?? this) != false)
+            Close();
+    }
 }
 
 public class NSWindowController : NSResponder

@@ -15,7 +15,7 @@ public class ProgressOverlay : IDisposable
     public ProgressOverlay(NSView view)
     {
         _overlay = new NSView(view.Bounds) { Hidden = true };
-        _overlay.AddSubview(new NSProgressIndicator(view.Bounds));
+        _overlay.AddSubview(new NSProgressIndicator { Frame = view.Bounds });
         _cancelButton = new NSButton(view.Bounds) { Title = "Cancel" };
         _cancelButton.Activated += CancelButtonOnActivated;
         _overlay.AddSubview(_cancelButton);

@@ -36,6 +36,12 @@ public class NiceErrorViewController : NSWindowController
         lblTitle.StringValue = _help.Title;
         lblText.StringValue = _help.Text;
         btnHelp.Hidden = string.IsNullOrEmpty(_help.HelpUrl);
+        // Closed by any path, the dialog ends the program when asked to.
+        Window.WillClose += (_, _) =>
+        {
+            if (_closeOnExit)
+                _applicationController.ExitAsync().Forget();
+        };
     }
 
     [Outlet]
@@ -54,10 +60,5 @@ public class NiceErrorViewController : NSWindowController
     }
 
     [Action("OnClose:")]
-    private void OnClose(NSObject sender)
-    {
-        Window.Close();
-        if (_closeOnExit)
-            _applicationController.ExitAsync().Forget();
-    }
+    private void OnClose(NSObject sender) => Window.Close();
 }
