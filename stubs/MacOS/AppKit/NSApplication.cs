@@ -15,6 +15,9 @@ public class NSApplication : NSResponder
 
     public NSApplicationDelegate? Delegate { get; set; }
 
+    // The windows on the screen.
+    public NSWindow[] Windows => Screen.Windows;
+
     public static void Init() => _ = SharedApplication;
 
     public void ActivateIgnoringOtherApps(bool flag)

@@ -15,6 +15,8 @@ public static class Screen
     private static readonly List<NSObject> Open = [];
     private static readonly object Gate = new();
 
+    internal static NSWindow[] Windows => Open.OfType<NSWindow>().ToArray();
+
     public static TextWriter Output { get; set; } = Console.Out;
 
     // The last block printed (a screen, or a one-line notice such as `open URL`).
