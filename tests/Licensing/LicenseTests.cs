@@ -4,6 +4,7 @@ using Tests.Wizard;
 
 namespace Tests.Licensing;
 
+[Collection("ObservableClock")]
 public sealed class LicenseTests(StandIn server) : IClassFixture<StandIn>
 {
     [Fact]

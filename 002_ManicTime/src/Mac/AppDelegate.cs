@@ -38,21 +38,21 @@ namespace ManicTime.Mac;
 [Register("AppDelegate")]
 public class AppDelegate : NSApplicationDelegate
 {
-    private IContainer _container = null!;
+    internal IContainer Container { get; private set; } = null!;
     private NSStatusItem _statusItem = null!;
     private NSPopover? _popover;
 
     public override void DidFinishLaunching(NSNotification notification)
     {
-        _container = BuildContainer(() => NSApplication.SharedApplication.Terminate(this));
-        _container.Resolve<ApplicationController>().StartAsync(CancellationToken.None).Forget();
+        Container = BuildContainer(() => NSApplication.SharedApplication.Terminate(this));
+        Container.Resolve<ApplicationController>().StartAsync(CancellationToken.None).Forget();
         _statusItem = NSStatusBar.SystemStatusBar.CreateStatusItem(-1);
         _statusItem.Button.Title = "Tracker";
         _statusItem.Button.Action = new Selector("togglePopover:");
         _statusItem.Button.Target = this;
-        var status = _container.Resolve<IObservableLicenseStatus>().LicenseStatus;
+        var status = Container.Resolve<IObservableLicenseStatus>().LicenseStatus;
         if (!status.IsValid())
-            _container.Resolve<ConfigurationWizardWindowController>().ShowWindow(ConfigurationMode.FirstRun, ConfigurationOpenReason.Default, status, this);
+            Container.Resolve<ConfigurationWizardWindowController>().ShowWindow(ConfigurationMode.FirstRun, ConfigurationOpenReason.Default, status, this);
     }
 
     [Export("togglePopover:")]
@@ -64,10 +64,10 @@ public class AppDelegate : NSApplicationDelegate
             return;
         }
         // The deployment file is read again at each opening; it publishes only when it changed.
-        _container.Resolve<ReadOnlyFileSettingsSource>().Refresh();
+        Container.Resolve<ReadOnlyFileSettingsSource>().Refresh();
         if (_popover == null)
         {
-            var controller = _container.Resolve<MainMenuPopupController>();
+            var controller = Container.Resolve<MainMenuPopupController>();
             controller.Initialize(_ => _popover!.Close());
             _popover = new NSPopover { ContentViewController = controller };
         }
