@@ -15,14 +15,8 @@ public class NSApplication : NSResponder
 
     public NSApplicationDelegate? Delegate { get; set; }
 
-    // The windows on the screen.
-    public NSWindow[] Windows => Screen.Windows;
-
     public static void Init() => _ = SharedApplication;
-
-    public void ActivateIgnoringOtherApps(bool flag)
-    {
-    }
+    public void ActivateIgnoringOtherApps(bool flag) { }
 
     // Loads Info.plist's NSMainNibFile (it holds the delegate), calls DidFinishLaunching and runs the main loop on this
     // thread, while standard input drives the Screen, until Terminate.
@@ -53,6 +47,9 @@ public class NSApplication : NSResponder
         Screen.Print("== terminated");
         _running = false;
     });
+
+    // The windows on the screen.
+    public NSWindow[] Windows => Screen.Windows;
 }
 
 public class NSApplicationDelegate : NSObject

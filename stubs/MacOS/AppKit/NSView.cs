@@ -230,15 +230,9 @@ public class NSWindow : NSResponder
         }
     }
 
-    // Asked by PerformClose (the close button), not by Close.
-    public Func<NSObject, bool>? WindowShouldClose { get; set; }
-
     [Export("performClose:")]
-    public virtual void PerformClose(NSObject? sender)
-    {
-        if (WindowShouldClose?.Invoke(sender ?? this) != false)
-            Close();
-    }
+    public virtual void PerformClose(NSObject? sender) { if (WindowShouldClose?.Invoke(sender!) != false) Close(); }
+    public Func<NSObject, bool>? WindowShouldClose { get; set; }
 }
 
 public class NSWindowController : NSResponder
