@@ -231,7 +231,8 @@ public class NSWindow : NSResponder
     }
 
     [Export("performClose:")]
-    public virtual void PerformClose(NSObject? sender) => Close();
+    public virtual void PerformClose(NSObject? sender) { if (WindowShouldClose?.Invoke(sender!) != false) Close(); }
+    public Func<NSObject, bool>? WindowShouldClose { get; set; }
 }
 
 public class NSWindowController : NSResponder
