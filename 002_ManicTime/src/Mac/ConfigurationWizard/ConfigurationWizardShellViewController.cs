@@ -348,7 +348,7 @@ namespace ManicTime.Mac.ConfigurationWizard
                     case ConfigurationResponseAction.Cancel:
                         _configurationSuccess = false;
                         // Leaving the first run with no valid licence asks before shutting down.
-                        _shutdown = _configurationMode == ConfigurationMode.FirstRun && !License.StatusOf(License.Current).IsValid();
+                        _shutdown = _configurationMode == ConfigurationMode.FirstRun && !License.StatusOf(_controllerState.State.CurrentLicense).IsValid();
                         OnCancelTask();
                         CloseWindow();
                         return;
