@@ -13,6 +13,7 @@ public sealed class LicenseTests(StandIn server) : IClassFixture<StandIn>
         var start = DateTimeOffset.Now;
         try
         {
+            ObservableClock.Override = () => start;
             var (_, store, settings) = server.Create("Test Mac");
             var statuses = new List<LicenseStatus>();
             using var _ = store.Observe().Subscribe(statuses.Add);
