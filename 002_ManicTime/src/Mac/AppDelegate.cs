@@ -28,6 +28,7 @@ using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.ErrorReports;
 using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace ManicTime.Mac;
 
@@ -94,7 +95,7 @@ public class AppDelegate : NSApplicationDelegate
         builder.RegisterInstance(deployment);
         builder.RegisterInstance(runtime);
         builder.RegisterInstance(new AppKitSynchronizationContext()).As<SynchronizationContext>();
-        builder.Register(c => new ApplicationController(c.Resolve<IEnumerable<Oblatix.ManicTime.Shared.StartupServices.IStartupService>>(), terminate))
+        builder.Register(c => new ApplicationController(c.Resolve<IEnumerable<IStartupService>>(), terminate))
             .AsSelf().As<IApplicationController>().SingleInstance();
         builder.RegisterInstance(new Subject<QuitRequestedEvent>()).AsSelf().As<IObserver<QuitRequestedEvent>>();
         builder.Register(c =>
