@@ -1,3 +1,4 @@
+using Tests.Client;
 using ManicTime.Client.Licensing;
 using Oblatix.ManicTime.Shared.ObservableClocks;
 using Tests.Wizard;
@@ -5,7 +6,7 @@ using Tests.Wizard;
 namespace Tests.Licensing;
 
 [Collection("ObservableClock")]
-public sealed class LicenseTests(StandIn server) : IClassFixture<StandIn>
+public sealed class LicenseTests(StandInServer server) : IClassFixture<StandInServer>
 {
     [Fact]
     public void Trial_runs_30_days_from_first_creation_and_is_stored()

@@ -1,3 +1,4 @@
+using Tests.Client;
 using ManicTime.Client.ConfigurationWizard.CloudCredentialsView;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
@@ -73,7 +74,7 @@ public class LicensePage(User u) : Page(s => F(u.C.ConfigureLocalLicenseView(s))
 public class FinishPage(User u) : Page(s => u.C.ConfigureFinishConfigurationViewAsync(s, default),
     s => s.FinishViewPreferences is { LicenseError: null } p ? p.Skip : Refused<bool>(), F), IFinishConfigurationView;
 
-public sealed class WizardTests(StandIn server) : IClassFixture<StandIn>
+public sealed class WizardTests(StandInServer server) : IClassFixture<StandInServer>
 {
     private (ConfigurationService Service, LicenseStore Store, GlobalAppSettings Settings) _env;
     private ConfigurationControllerState _w;
@@ -86,7 +87,7 @@ public sealed class WizardTests(StandIn server) : IClassFixture<StandIn>
         _env = server.Create("Test Mac");
         using (var user = await _env.Settings.GetUpdaterAsync())
         {
-            foreach (var (key, value) in new[] { ("id", "s1"), ("url", server.Url + "/server"), ("credentials.userName", "user"), ("credentials.password", "password") })
+            foreach (var (key, value) in new[] { ("id", "s1"), ("url", server.Url + "server"), ("credentials.userName", "user"), ("credentials.password", "password") })
                 user.Update("server." + key, value);
             await user.CommitAsync();
         }
@@ -96,7 +97,7 @@ public sealed class WizardTests(StandIn server) : IClassFixture<StandIn>
         // In the shell's order.
         _w = ConfigurationControllerState.Create(_env.Service.InitializeState(mode, default),
             [() => new SourcePage(u), () => new LicensePage(u), () => new CloudPage(u), () => new DevicePage(u), () => new PublishPage(u),
-                () => new ServerPage(u, server.Url + "/server"), () => new FinishPage(u)]);
+                () => new ServerPage(u, server.Url + "server"), () => new FinishPage(u)]);
     }
 
     private async Task<string> Step(ConfigurationRequestAction action = ConfigurationRequestAction.NextStep)
@@ -140,14 +141,14 @@ public sealed class WizardTests(StandIn server) : IClassFixture<StandIn>
         Assert.Equal("Server NextCloseWindow, Device NextCloseWindow, Publish NextCloseWindow, License NextCloseWindow LicenseOnServerIsInvalid, Finish OkHidden, Finish",
             string.Join(", ", [await Step(ConfigurationRequestAction.Cancel), await Step(), await Step(), await Step(), await Step(), await Step()]));
         var saved = _env.Settings.GetSnapshot();
-        Assert.Equal((server.Url + "/server", "Test Mac", "true", LicenseType.Trial), (saved.Get("server.url"), saved.Get("server.deviceName"),
+        Assert.Equal((server.Url + "server", "Test Mac", "true", LicenseType.Trial), (saved.Get("server.url"), saved.Get("server.deviceName"),
             saved.Get("server.publishScreenshots"), _env.Store.Get()!.LicenseType));
         Assert.Contains("ManicTime/Tags", saved.Get("server.publishTimelines"));
     }
 
     [Theory]
-    [InlineData("wrong", "/server", "Server.Unauthorized")]
-    [InlineData("password", "/nothing", "Server.Unreachable")]
+    [InlineData("wrong", "server", "Server.Unauthorized")]
+    [InlineData("password", "nothing", "Server.Unreachable")]
     public async Task Server_errors_carry_their_code(string password, string path, string code) => Assert.Equal(code, ExceptionInfo.Create(
         await Assert.ThrowsAnyAsync<Exception>(() => new TestServerConnection().TestAsync(server.Url + path, "user", password, default))).ErrorCodeInfo!.Code);
 
@@ -158,7 +159,7 @@ public sealed class WizardTests(StandIn server) : IClassFixture<StandIn>
     {
         var service = server.Create(device).Service;
         var state = service.ConfirmConfigurationSourceView(service.InitializeState(FirstRun, default), Server);
-        await service.ConfirmServerCredentialsViewAsync(state, server.Url + "/server", "user", "password", default);
+        await service.ConfirmServerCredentialsViewAsync(state, server.Url + "server", "user", "password", default);
         Assert.Equal(prompt, (await service.ConfigureDeviceSelectionViewAsync(false, state, default)).State.DeviceSelectionViewPreferences.ShowPrompt);
         await service.ConfigureDeviceSelectionViewAsync(true, state, default);
         Assert.Equal((takeover != null, takeover), (state.DeviceSelectionViewPreferences.Skip, state.TakeoverEnvironmentId));
