@@ -27,6 +27,7 @@ public sealed class App : IDisposable
             lu.Save(lu.Create(CreateLicense.Trial));
         }
         Screen.Output = _screen;
+        SynchronizationContext.SetSynchronizationContext(new AppKitSynchronizationContext());
         NSApplication.SharedApplication.Delegate = Delegate = new AppDelegate();
         Delegate.DidFinishLaunching(new NSNotification());
     }

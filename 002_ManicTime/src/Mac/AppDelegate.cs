@@ -94,7 +94,8 @@ public class AppDelegate : NSApplicationDelegate
         builder.RegisterInstance(settings);
         builder.RegisterInstance(deployment);
         builder.RegisterInstance(runtime);
-        builder.RegisterInstance(new AppKitSynchronizationContext()).As<SynchronizationContext>();
+        // AppKit's, on the main thread where the application starts.
+        builder.RegisterInstance(SynchronizationContext.Current ?? new SynchronizationContext());
         builder.Register(c => new ApplicationController(c.Resolve<IEnumerable<IStartupService>>(), terminate))
             .AsSelf().As<IApplicationController>().SingleInstance();
         builder.RegisterInstance(new Subject<QuitRequestedEvent>()).AsSelf().As<IObserver<QuitRequestedEvent>>();
