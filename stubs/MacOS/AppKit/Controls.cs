@@ -354,9 +354,7 @@ public class NSColor : NSObject
 
 public class NSFont : NSObject
 {
-    public nfloat PointSize { get; private init; }
-
-    public static NSFont LabelFontOfSize(nfloat fontSize) => new() { PointSize = fontSize };
+    public static NSFont LabelFontOfSize(nfloat fontSize) => new();
 }
 
 public static class NSStringAttributeKey
@@ -375,7 +373,6 @@ public class NSMutableParagraphStyle : NSObject
 
 public enum NSTextAlignment
 {
-    Left = 0,
     Center = 2
 }
 

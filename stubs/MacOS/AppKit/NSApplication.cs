@@ -43,7 +43,6 @@ public class NSApplication : NSResponder
         if (_terminating)
             return;
         _terminating = true;
-        Delegate?.WillTerminate(new NSNotification());
         Screen.Print("== terminated");
         _running = false;
     });
@@ -55,10 +54,6 @@ public class NSApplication : NSResponder
 public class NSApplicationDelegate : NSObject
 {
     public virtual void DidFinishLaunching(NSNotification notification)
-    {
-    }
-
-    public virtual void WillTerminate(NSNotification notification)
     {
     }
 }
@@ -172,15 +167,10 @@ public class NSAlert : NSObject
 
 public enum NSAlertButtonReturn
 {
-    First = 1000,
-    Second = 1001,
-    Third = 1002
+    First = 1000
 }
 
 public enum NSRectEdge
 {
-    MinXEdge = 0,
-    MinYEdge = 1,
-    MaxXEdge = 2,
-    MaxYEdge = 3
+    MinYEdge = 1
 }

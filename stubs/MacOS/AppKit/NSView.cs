@@ -123,15 +123,13 @@ public class NSView : NSResponder
 
     internal static void Disappear(NSView view)
     {
-        var controller = view.Controller is { Appeared: true } c ? c : null;
-        if (controller != null)
+        if (view.Controller is { Appeared: true } controller)
         {
             controller.Appeared = false;
             controller.ViewWillDisappear();
         }
         foreach (var subview in view.Subviews)
             Disappear(subview);
-        controller?.ViewDidDisappear();
     }
 }
 
@@ -313,7 +311,6 @@ public class NSViewController : NSResponder
             {
                 _loaded = true;
                 NibLoader.Load(_nibName, this);
-                ViewDidLoad();
             }
             return _view!;
         }
@@ -327,10 +324,6 @@ public class NSViewController : NSResponder
 
     internal bool HasView => _view != null;
 
-    public virtual void ViewDidLoad()
-    {
-    }
-
     public virtual void ViewWillAppear()
     {
     }
@@ -340,10 +333,6 @@ public class NSViewController : NSResponder
     }
 
     public virtual void ViewWillDisappear()
-    {
-    }
-
-    public virtual void ViewDidDisappear()
     {
     }
 }

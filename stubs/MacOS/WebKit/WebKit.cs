@@ -5,11 +5,7 @@ using Foundation;
 
 namespace WebKit;
 
-public interface IWKUIDelegate
-{
-}
-
-public class WKUIDelegate : NSObject, IWKUIDelegate
+public class WKUIDelegate : NSObject
 {
     public virtual WKWebView? CreateWebView(WKWebView webView, WKWebViewConfiguration configuration, WKNavigationAction navigationAction, WKWindowFeatures windowFeatures) => null;
 }
@@ -18,7 +14,7 @@ public class WKWebView : NSView
 {
     private static readonly HttpClient Http = new();
 
-    public IWKUIDelegate? UIDelegate { get; set; }
+    public WKUIDelegate? UIDelegate { get; set; }
 
     public NSUrl? Url { get; private set; }
 

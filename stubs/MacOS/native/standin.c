@@ -47,11 +47,10 @@ unsigned char CFStringGetCString(const void *s, char *buf, long size, uint32_t e
     return (long)strlen(S(s)) < size && strcpy(buf, S(s));
 }
 
-/* kCFNumberSInt32Type (3) and kCFNumberIntType (9) are 32 bits; all others are read as 64 bits. */
+/* Read as 64 bits (kCFNumberSInt64Type, the only type asked for). */
 unsigned char CFNumberGetValue(const void *n, long type, void *out)
 {
-    int64_t v = ((Num *)n)->v;
-    if (type == 3 || type == 9) *(int32_t *)out = (int32_t)v; else *(int64_t *)out = v;
+    *(int64_t *)out = ((Num *)n)->v;
     return 1;
 }
 
