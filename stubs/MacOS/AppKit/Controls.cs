@@ -45,13 +45,7 @@ public class NSControl : NSView
 
     public override void MouseDown(NSEvent theEvent) => PerformClick(this);
 
-    internal void SendAction()
-    {
-        if (Activated != null)
-            Activated(this, EventArgs.Empty);
-        else if (Action != null)
-            NibLoader.SendAction(Action.Name, Target, this);
-    }
+    internal void SendAction() => NibLoader.Activate(this, Activated, Action, Target);
 }
 
 public class NSButton : NSControl
@@ -260,13 +254,7 @@ public class NSMenuItem : NSObject
 
     public NSObject? Target { get; set; }
 
-    internal void Click()
-    {
-        if (Activated != null)
-            Activated(this, EventArgs.Empty);
-        else if (Action != null)
-            NibLoader.SendAction(Action.Name, Target, this);
-    }
+    internal void Click() => NibLoader.Activate(this, Activated, Action, Target);
 }
 
 public class NSTableView : NSControl

@@ -241,8 +241,17 @@ internal static class NibLoader
         }
     }
 
+    // A control or menu item's click: its Activated handler, else its action.
+    internal static void Activate(NSObject sender, EventHandler? activated, Selector? action, NSObject? target)
+    {
+        if (activated != null)
+            activated(sender, EventArgs.Empty);
+        else if (action != null)
+            SendAction(action.Name, target, sender);
+    }
+
     // Sends an action: to its target, or without one to the sender's nib owner, then along the responder chain.
-    internal static bool SendAction(string selector, NSObject? target, NSObject sender)
+    private static bool SendAction(string selector, NSObject? target, NSObject sender)
     {
         var receivers = target != null ? [target] : Screen.ResponderChain().Prepend(sender.NibOwner);
         return receivers.OfType<NSObject>().Any(r => TryInvoke(r, selector, sender));

@@ -204,12 +204,14 @@ public static class Screen
     private static IEnumerable<NSControl> Unnamed(NSObject controller)
     {
         var outlets = OutletsOf(controller).Select(o => o.Value).ToHashSet();
-        var root = (controller as NSViewController)?.View ?? (controller as NSWindowController)?.Window.ContentView;
-        return Walk(root).Where(c => !outlets.Contains(c));
+        return Walk(RootOf(controller)).Where(c => !outlets.Contains(c));
 
         IEnumerable<NSControl> Walk(NSView? view) => view?.Subviews.Where(v => v.Controller == null || v.Controller == controller)
             .SelectMany(v => (v is NSControl c and not NSTableView ? [c] : Array.Empty<NSControl>()).Concat(v.Hidden ? [] : Walk(v))) ?? [];
     }
+
+    private static NSView? RootOf(NSObject controller) =>
+        (controller as NSViewController)?.View ?? (controller as NSWindowController)?.Window.ContentView;
 
     private static IEnumerable<NSObject> Controllers(NSWindow? window)
     {
@@ -258,8 +260,7 @@ public static class Screen
                 text.Append("\n  " + Line(outlet.Name, outlet.Value));
             foreach (var control in Unnamed(controller))
                 text.Append("\n  " + Line("-", control));
-            var root = (controller as NSViewController)?.View ?? (controller as NSWindowController)?.Window.ContentView;
-            foreach (var table in root?.Descendants().OfType<NSTableView>() ?? [])
+            foreach (var table in RootOf(controller)?.Descendants().OfType<NSTableView>() ?? [])
                 text.Append(Rows(table));
         }
         return text.ToString();
