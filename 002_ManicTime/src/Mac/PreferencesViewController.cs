@@ -12,6 +12,4 @@ public class PreferencesViewController : NSWindowController
     public PreferencesViewController() : base("PreferencesView")
     {
     }
-
-    public new PreferencesView Window => (PreferencesView)base.Window;
 }

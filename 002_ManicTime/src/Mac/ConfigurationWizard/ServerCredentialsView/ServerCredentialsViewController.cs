@@ -29,8 +29,6 @@ public class ServerCredentialsViewController : NSViewController, IServerCredenti
         _errorService = errorService;
     }
 
-    public new ServerCredentialsView View => (ServerCredentialsView)base.View;
-
     public override void ViewWillAppear()
     {
         base.ViewWillAppear();
