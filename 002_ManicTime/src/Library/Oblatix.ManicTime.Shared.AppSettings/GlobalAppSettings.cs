@@ -1,6 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
+using Oblatix.ManicTime.Shared.AsyncHelpers;
 using Oblatix.ManicTime.Shared.Helpers;
 
 namespace Oblatix.ManicTime.Shared.AppSettings;
@@ -27,7 +28,7 @@ public interface IGlobalAppSettingsSnapshot
 public class GlobalAppSettings
 {
     private readonly List<IDynamicSettingsSource> _sources = [];
-    private readonly SemaphoreSlim _updateLock = new(1, 1);
+    private readonly AsyncLock _updateLock = new();
     private readonly object _userLock = new();
     private string? _userFilePath;
     private DynamicSettings _user = new();
@@ -49,8 +50,8 @@ public class GlobalAppSettings
 
     public async Task<GlobalAppSettingsUpdater> GetUpdaterAsync()
     {
-        await _updateLock.WaitAsync().ConfigureAwait(false);
-        return new GlobalAppSettingsUpdater(GetUserSettings(), Commit, () => _updateLock.Release());
+        var held = await _updateLock.TryLockAsync().ConfigureAwait(false);
+        return new GlobalAppSettingsUpdater(GetUserSettings(), Commit, held);
     }
 
     private DynamicSettings[] SourceSettings()
@@ -158,14 +159,14 @@ public class GlobalAppSettings
 public class GlobalAppSettingsUpdater : IDisposable
 {
     private readonly Func<DynamicSettings, Task> _commit;
-    private Action? _release;
+    private readonly IDisposable _held;
     private DynamicSettings _settings;
 
-    internal GlobalAppSettingsUpdater(DynamicSettings settings, Func<DynamicSettings, Task> commit, Action release)
+    internal GlobalAppSettingsUpdater(DynamicSettings settings, Func<DynamicSettings, Task> commit, IDisposable held)
     {
         _settings = settings;
         _commit = commit;
-        _release = release;
+        _held = held;
     }
 
     public void Update(string path, object value, UpdateOptions options = UpdateOptions.None) => _settings = _settings.Update(path, value);
@@ -173,7 +174,7 @@ public class GlobalAppSettingsUpdater : IDisposable
     /// <summary>Writes the user's settings to their file.</summary>
     public Task CommitAsync() => _commit(_settings);
 
-    public void Dispose() => Interlocked.Exchange(ref _release, null)?.Invoke();
+    public void Dispose() => _held.Dispose();
 }
 
 public static class GlobalAppSettingsSnapshotExtensions

@@ -6,11 +6,7 @@ public class AsyncLock
     private readonly SemaphoreSlim _semaphore = new(1, 1);
 
     /// <summary>Waits until the lock is free.</summary>
-    public async Task<IDisposable> TryLockAsync()
-    {
-        await _semaphore.WaitAsync().ConfigureAwait(false);
-        return new Disposable(() => _semaphore.Release());
-    }
+    public async Task<IDisposable> TryLockAsync() => (await TryLockAsync(Timeout.InfiniteTimeSpan).ConfigureAwait(false))!;
 
     /// <summary>Null when the lock is not free within the timeout.</summary>
     public async Task<IDisposable?> TryLockAsync(TimeSpan timeout) =>
