@@ -4,6 +4,7 @@ using Duende.IdentityModel.OidcClient;
 using Duende.IdentityModel.OidcClient.Browser;
 using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 using ManicTime.Client.Licensing.Cloud.Settings;
+using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace ManicTime.Client.Licensing.Cloud;
@@ -52,7 +53,7 @@ public class CloudLicenseService(GlobalAppSettings settings, ILR lr, HttpClient?
         request.Headers.Authorization = new("Bearer", data.AccessToken);
         using var response = await _http.SendAsync(request, ct).ConfigureAwait(false);
         if (!response.IsSuccessStatusCode)
-            throw new InvalidOperationException("The account has no cloud subscription.") { Data = { ["ErrorCode"] = "Cloud.NoSubscription" } };
+            throw new InvalidOperationException("The account has no cloud subscription.").WithErrorCode("Cloud.NoSubscription");
         var subscription = await response.Content.ReadFromJsonAsync<Subscription>(JsonSerializerOptions.Web, ct).ConfigureAwait(false);
         return new License
         {

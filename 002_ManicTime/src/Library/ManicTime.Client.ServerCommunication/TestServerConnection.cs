@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using Oblatix.ManicTime.Shared;
 
 namespace ManicTime.Client.ServerCommunication;
 
@@ -24,18 +25,15 @@ public class TestServerConnection(HttpClient? http = null)
         }
         catch (Exception e) when (!ct.IsCancellationRequested)
         {
-            throw Error($"{url} can't be reached.", "Server.Unreachable", e);
+            throw new InvalidOperationException($"{url} can't be reached.", e).WithErrorCode("Server.Unreachable");
         }
         using (response)
         {
             if (response.StatusCode == HttpStatusCode.Unauthorized)
-                throw Error("Wrong user name or password.", "Server.Unauthorized");
+                throw new InvalidOperationException("Wrong user name or password.").WithErrorCode("Server.Unauthorized");
             if (!response.IsSuccessStatusCode)
-                throw Error($"No data server at {url}.", "Server.Unreachable");
+                throw new InvalidOperationException($"No data server at {url}.").WithErrorCode("Server.Unreachable");
             return (await response.Content.ReadFromJsonAsync<T>(JsonSerializerOptions.Web, ct).ConfigureAwait(false))!;
         }
     }
-
-    private static InvalidOperationException Error(string message, string code, Exception? inner = null) =>
-        new(message, inner) { Data = { ["ErrorCode"] = code } };
 }

@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using System.Text;
 using ManicTime.Client.ServerStatus;
 using ManicTime.Client.Synchronization;
+using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.ObservableClocks;
 
@@ -45,7 +46,7 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         {
             if (ex is HttpRequestException { StatusCode: null } || ex is TaskCanceledException && !ct.IsCancellationRequested)
             {
-                WithCode(ex, "Server.Unreachable");
+                ex.WithErrorCode("Server.Unreachable");
             }
             _serverStatusCache.RecordEnd(null, ex);
             throw;
@@ -61,11 +62,11 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         }
         if (server.EnvironmentId == null)
         {
-            throw WithCode(new InvalidOperationException("No device is selected for this server."), "Server.DeviceNotFound");
+            throw new InvalidOperationException("No device is selected for this server.").WithErrorCode("Server.DeviceNotFound");
         }
         if (server.Credentials is not ServerBasicCredentials credentials)
         {
-            throw WithCode(new InvalidOperationException("This server needs a user name and password."), "Server.Unauthorized");
+            throw new InvalidOperationException("This server needs a user name and password.").WithErrorCode("Server.Unauthorized");
         }
         var url = $"{server.Url.TrimEnd('/')}/api/environments/{Uri.EscapeDataString(server.EnvironmentId)}/sync";
         using var request = new HttpRequestMessage(HttpMethod.Post, url)
@@ -83,14 +84,8 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         };
         if (code != null)
         {
-            throw WithCode(new HttpRequestException($"The server answered {(int)response.StatusCode}.", null, response.StatusCode), code);
+            throw new HttpRequestException($"The server answered {(int)response.StatusCode}.", null, response.StatusCode).WithErrorCode(code);
         }
         response.EnsureSuccessStatusCode();
-    }
-
-    private static Exception WithCode(Exception ex, string code)
-    {
-        ex.Data["ErrorCode"] = code;
-        return ex;
     }
 }

@@ -29,6 +29,16 @@ public class ExceptionInfo
     }
 }
 
+internal static class ErrorCodeExtensions
+{
+    /// <summary>Gives the exception the code that ExceptionInfo.Create finds.</summary>
+    public static T WithErrorCode<T>(this T exception, string code) where T : Exception
+    {
+        exception.Data["ErrorCode"] = code;
+        return exception;
+    }
+}
+
 public class ErrorCodeInfo(string code)
 {
     public string Code { get; } = code;
