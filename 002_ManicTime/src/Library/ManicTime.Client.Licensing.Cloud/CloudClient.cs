@@ -39,9 +39,9 @@ public static class CloudLicenseWebTokenReader
     }
 }
 
-public class CloudLicenseService(GlobalAppSettings settings, ILR lr, HttpClient? http = null)
+public class CloudLicenseService(GlobalAppSettings settings, ILR lr)
 {
-    private readonly HttpClient _http = http ?? new HttpClient();
+    private readonly HttpClient _http = new();
 
     public CloudLicense? GetLicense() =>
         lr.Get() is { LicenseType: LicenseType.Subscription } license ? CloudLicenseWebTokenReader.Read(license.LicenseData) : null;

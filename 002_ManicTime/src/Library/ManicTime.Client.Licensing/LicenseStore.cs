@@ -12,13 +12,13 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
 {
     private const int TrialDays = 30;
     private readonly GlobalAppSettings _settings;
-    private readonly HttpClient _http;
+    private readonly HttpClient _http = new();
+    private readonly object _fileLock = new();
     private readonly BehaviorSubject<LicenseStatus> _status;
 
-    public LicenseStore(GlobalAppSettings settings, HttpClient? http = null)
+    public LicenseStore(GlobalAppSettings settings)
     {
         _settings = settings;
-        _http = http ?? new HttpClient();
         _status = new BehaviorSubject<LicenseStatus>(LicenseStatus);
     }
 
@@ -44,7 +44,7 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
             return Activate(createLicense.Name, createLicense.Key);
         if (createLicense.Type != LicenseType.Trial)
             throw new ArgumentOutOfRangeException(nameof(createLicense));
-        lock (_http)
+        lock (_fileLock)
         {
             var stored = Read();
             if (stored.TrialStarted == null)
@@ -55,7 +55,7 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
 
     public void Save(License license)
     {
-        lock (_http)
+        lock (_fileLock)
             Write(Read() with
             {
                 Type = license.LicenseType, Name = license.Name, Key = license.LicenseKey, Data = license.LicenseData,

@@ -7,9 +7,9 @@ using Oblatix.ManicTime.Shared;
 namespace ManicTime.Client.ServerCommunication;
 
 // Calls the data server with Basic credentials; errors carry Data["ErrorCode"] Server.Unauthorized or Server.Unreachable.
-public class TestServerConnection(HttpClient? http = null)
+public class TestServerConnection
 {
-    private readonly HttpClient _http = http ?? new HttpClient();
+    private readonly HttpClient _http = new();
 
     public Task TestAsync(string url, string userName, string password, CancellationToken ct) =>
         GetAsync<JsonElement>(url, userName, password, "api/me", ct);
