@@ -94,12 +94,17 @@ public class LicenseStore : ILR, ILU, IObservableLicenseStatus
 
     private string FilePath => Path.Combine(_settings.GetSnapshot().DataDir(), "License", "license.json");
 
-    private Stored Read() => File.Exists(FilePath) ? JsonSerializer.Deserialize<Stored>(File.ReadAllText(FilePath), JsonSerializerOptions.Web)! : new();
+    private Stored Read()
+    {
+        var path = FilePath;
+        return File.Exists(path) ? JsonSerializer.Deserialize<Stored>(File.ReadAllText(path), JsonSerializerOptions.Web)! : new();
+    }
 
     private void Write(Stored stored)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
-        File.WriteAllText(FilePath, JsonSerializer.Serialize(stored, JsonSerializerOptions.Web));
+        var path = FilePath;
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, JsonSerializer.Serialize(stored, JsonSerializerOptions.Web));
     }
 
     private sealed record Stored(
