@@ -23,23 +23,8 @@ public class MemoryConsoleWriterEntry(string entry, ConsoleLineEnding lineEnding
     public ConsoleWriterEntryType EntryType { get; } = entryType;
 }
 
-/// <summary>Keeps console output in memory for a window to show later.</summary>
+/// <summary>Console output kept in memory for the console window; nothing in this client writes console output.</summary>
 public class MemoryConsoleWriterOutput
 {
-    private readonly List<MemoryConsoleWriterEntry> _entries = [];
-
-    public IReadOnlyList<MemoryConsoleWriterEntry> Entries
-    {
-        get
-        {
-            lock (_entries)
-                return _entries.ToArray();
-        }
-    }
-
-    public void Write(string entry, ConsoleWriterEntryType entryType = ConsoleWriterEntryType.Normal, ConsoleLineEnding lineEnding = ConsoleLineEnding.NewLine)
-    {
-        lock (_entries)
-            _entries.Add(new MemoryConsoleWriterEntry(entry, lineEnding, entryType));
-    }
+    public IReadOnlyList<MemoryConsoleWriterEntry> Entries { get; } = [];
 }
