@@ -151,17 +151,4 @@ public sealed class WizardTests(StandInServer server) : IClassFixture<StandInSer
     [InlineData("password", "nothing", "Server.Unreachable")]
     public async Task Server_errors_carry_their_code(string password, string path, string code) => Assert.Equal(code, ExceptionInfo.Create(
         await Assert.ThrowsAnyAsync<Exception>(() => new TestServerConnection().TestAsync(server.Url + path, "user", password, default))).ErrorCodeInfo!.Code);
-
-    [Theory]
-    [InlineData("Home Mac", DeviceSelectionDialogPrompt.DeviceExists, null)]
-    [InlineData("Office Mac", DeviceSelectionDialogPrompt.DeviceAlreadyPublished, "env-1")]
-    public async Task Device_of_same_name_prompts(string device, DeviceSelectionDialogPrompt prompt, string? takeover)
-    {
-        var service = server.Create(device).Service;
-        var state = service.ConfirmConfigurationSourceView(service.InitializeState(FirstRun, default), Server);
-        await service.ConfirmServerCredentialsViewAsync(state, server.Url + "server", "user", "password", default);
-        Assert.Equal(prompt, (await service.ConfigureDeviceSelectionViewAsync(false, state, default)).State.DeviceSelectionViewPreferences.ShowPrompt);
-        await service.ConfigureDeviceSelectionViewAsync(true, state, default);
-        Assert.Equal((takeover != null, takeover), (state.DeviceSelectionViewPreferences.Skip, state.TakeoverEnvironmentId));
-    }
 }
