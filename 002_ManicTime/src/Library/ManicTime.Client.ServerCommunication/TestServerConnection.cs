@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
@@ -20,7 +21,7 @@ public class TestServerConnection
         try
         {
             var request = new HttpRequestMessage(HttpMethod.Get, url.TrimEnd('/') + "/" + path);
-            request.Headers.Authorization = new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
+            request.Headers.Authorization = Basic(userName, password);
             response = await _http.SendAsync(request, ct).ConfigureAwait(false);
         }
         catch (Exception e) when (!ct.IsCancellationRequested)
@@ -36,4 +37,7 @@ public class TestServerConnection
             return (await response.Content.ReadFromJsonAsync<T>(JsonSerializerOptions.Web, ct).ConfigureAwait(false))!;
         }
     }
+
+    internal static AuthenticationHeaderValue Basic(string userName, string password) =>
+        new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
 }

@@ -1,7 +1,6 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Text;
+using ManicTime.Client.ServerCommunication;
 using ManicTime.Client.ServerStatus;
 using ManicTime.Client.Synchronization;
 using Oblatix.ManicTime.Shared;
@@ -73,8 +72,7 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         {
             Content = JsonContent.Create(new { deviceName = server.DeviceName ?? Environment.MachineName })
         };
-        var token = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{credentials.UserName}:{credentials.Password}"));
-        request.Headers.Authorization = new AuthenticationHeaderValue("Basic", token);
+        request.Headers.Authorization = TestServerConnection.Basic(credentials.UserName, credentials.Password);
         using var response = await Http.SendAsync(request, ct).ConfigureAwait(false);
         var code = response.StatusCode switch
         {
