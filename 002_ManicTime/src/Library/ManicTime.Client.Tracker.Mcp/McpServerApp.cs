@@ -38,10 +38,9 @@ public static class McpServerApp
 
     internal static async Task RunAsync(ITransport transport, McpServerOptions options, CancellationToken ct)
     {
-        var version = SystemInfo.Current?.ApplicationVersion ?? Assembly.GetExecutingAssembly().GetName().Version;
         var serverOptions = new ProtocolServerOptions
         {
-            ServerInfo = new Implementation { Name = ServerName, Version = version?.ToString() ?? "0.0.0" },
+            ServerInfo = new Implementation { Name = ServerName, Version = SystemInfo.Current.ApplicationVersion.ToString() },
             ToolCollection = []
         };
         await using var server = McpServer.Create(transport, serverOptions, options.LoggerFactory);
