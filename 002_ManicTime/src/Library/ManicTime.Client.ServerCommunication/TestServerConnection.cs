@@ -1,14 +1,16 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using Oblatix.ManicTime.Shared;
 
 namespace ManicTime.Client.ServerCommunication;
 
 // Calls the data server with Basic credentials; errors carry Data["ErrorCode"] Server.Unauthorized or Server.Unreachable.
-public class TestServerConnection(HttpClient? http = null)
+public class TestServerConnection
 {
-    private readonly HttpClient _http = http ?? new HttpClient();
+    private readonly HttpClient _http = new();
 
     public Task TestAsync(string url, string userName, string password, CancellationToken ct) =>
         GetAsync<JsonElement>(url, userName, password, "api/me", ct);
@@ -19,23 +21,23 @@ public class TestServerConnection(HttpClient? http = null)
         try
         {
             var request = new HttpRequestMessage(HttpMethod.Get, url.TrimEnd('/') + "/" + path);
-            request.Headers.Authorization = new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
+            request.Headers.Authorization = Basic(userName, password);
             response = await _http.SendAsync(request, ct).ConfigureAwait(false);
         }
         catch (Exception e) when (!ct.IsCancellationRequested)
         {
-            throw Error($"{url} can't be reached.", "Server.Unreachable", e);
+            throw new InvalidOperationException($"{url} can't be reached.", e).WithErrorCode("Server.Unreachable");
         }
         using (response)
         {
             if (response.StatusCode == HttpStatusCode.Unauthorized)
-                throw Error("Wrong user name or password.", "Server.Unauthorized");
+                throw new InvalidOperationException("Wrong user name or password.").WithErrorCode("Server.Unauthorized");
             if (!response.IsSuccessStatusCode)
-                throw Error($"No data server at {url}.", "Server.Unreachable");
+                throw new InvalidOperationException($"No data server at {url}.").WithErrorCode("Server.Unreachable");
             return (await response.Content.ReadFromJsonAsync<T>(JsonSerializerOptions.Web, ct).ConfigureAwait(false))!;
         }
     }
 
-    private static InvalidOperationException Error(string message, string code, Exception? inner = null) =>
-        new(message, inner) { Data = { ["ErrorCode"] = code } };
+    internal static AuthenticationHeaderValue Basic(string userName, string password) =>
+        new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
 }

@@ -1,9 +1,9 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Text;
+using ManicTime.Client.ServerCommunication;
 using ManicTime.Client.ServerStatus;
 using ManicTime.Client.Synchronization;
+using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.ObservableClocks;
 
@@ -45,7 +45,7 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         {
             if (ex is HttpRequestException { StatusCode: null } || ex is TaskCanceledException && !ct.IsCancellationRequested)
             {
-                WithCode(ex, "Server.Unreachable");
+                ex.WithErrorCode("Server.Unreachable");
             }
             _serverStatusCache.RecordEnd(null, ex);
             throw;
@@ -61,19 +61,18 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         }
         if (server.EnvironmentId == null)
         {
-            throw WithCode(new InvalidOperationException("No device is selected for this server."), "Server.DeviceNotFound");
+            throw new InvalidOperationException("No device is selected for this server.").WithErrorCode("Server.DeviceNotFound");
         }
         if (server.Credentials is not ServerBasicCredentials credentials)
         {
-            throw WithCode(new InvalidOperationException("This server needs a user name and password."), "Server.Unauthorized");
+            throw new InvalidOperationException("This server needs a user name and password.").WithErrorCode("Server.Unauthorized");
         }
         var url = $"{server.Url.TrimEnd('/')}/api/environments/{Uri.EscapeDataString(server.EnvironmentId)}/sync";
         using var request = new HttpRequestMessage(HttpMethod.Post, url)
         {
             Content = JsonContent.Create(new { deviceName = server.DeviceName ?? Environment.MachineName })
         };
-        var token = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{credentials.UserName}:{credentials.Password}"));
-        request.Headers.Authorization = new AuthenticationHeaderValue("Basic", token);
+        request.Headers.Authorization = TestServerConnection.Basic(credentials.UserName, credentials.Password);
         using var response = await Http.SendAsync(request, ct).ConfigureAwait(false);
         var code = response.StatusCode switch
         {
@@ -83,14 +82,8 @@ public class ServerCompleteSynchronizationService : IServerCompleteSynchronizati
         };
         if (code != null)
         {
-            throw WithCode(new HttpRequestException($"The server answered {(int)response.StatusCode}.", null, response.StatusCode), code);
+            throw new HttpRequestException($"The server answered {(int)response.StatusCode}.", null, response.StatusCode).WithErrorCode(code);
         }
         response.EnsureSuccessStatusCode();
-    }
-
-    private static Exception WithCode(Exception ex, string code)
-    {
-        ex.Data["ErrorCode"] = code;
-        return ex;
     }
 }
