@@ -39,7 +39,7 @@ public class WizardPageTests(StandInServer server) : IClassFixture<StandInServer
             "click btnPositive=>\"Invalid license key or name.\"|answer 1|type tbLicenseName|type tbLicenseKey|" +
             "click btnPositive=>\"Invalid license key or name.\"|answer 1|show=>[LocalLicenseViewController]|click rbTrial|" +
             "click btnPositive=>[FinishConfigurationViewController]|click btnPositive=>" + Closed + "|togglePopover:=>menuAbout");
-        Assert.Contains("lblTitle: NSTextField \"Let's get started\"", text);
+        Assert.Contains("lblTitle: NSTextField \"Let's get started\"", app.Text);
         Assert.Contains("menuAbout: NSMenuItem \"About\"\n", text);
         Assert.Equal(LicenseType.Trial, app.Get<ILR>().Get()!.LicenseType);
     }
