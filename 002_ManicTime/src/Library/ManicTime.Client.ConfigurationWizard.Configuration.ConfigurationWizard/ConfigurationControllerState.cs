@@ -23,6 +23,9 @@ public sealed class ConfigurationControllerState
         typeof(IPublishSettingsConfigurationView), typeof(ILocalLicenseConfigurationView), typeof(IFinishConfigurationView)
     ];
 
+    private static readonly int CloudPage = Array.IndexOf(Flow, typeof(ICloudCredentialsConfigurationView));
+    private static readonly int ServerPage = Array.IndexOf(Flow, typeof(IServerCredentialsConfigurationView));
+
     private readonly Pages _pages;
     private readonly int _index;
     private readonly bool _last;
@@ -53,10 +56,10 @@ public sealed class ConfigurationControllerState
     {
         try
         {
-            // A cancel that means "back to the server page" (2).
+            // A cancel that means "back to the server page".
             if (action == ConfigurationRequestAction.Cancel)
                 return View?.CustomResponseAction is ConfigurationResponseAction.ShowEditServer
-                    ? await WalkAsync(State, 2).ConfigureAwait(false)
+                    ? await WalkAsync(State, ServerPage).ConfigureAwait(false)
                     : (ConfigurationResponseAction.Cancel, View, this);
             var state = View == null ? State : await View.ConfirmAsync(State, default).ConfigureAwait(false);
             return _last ? (ConfigurationResponseAction.Finish, View, this) : await WalkAsync(state, _index + 1).ConfigureAwait(false);
@@ -75,7 +78,7 @@ public sealed class ConfigurationControllerState
         for (var i = from; i < Flow.Length; i++)
         {
             // The cloud page can't skip itself.
-            if (i == 1 && state.Source != ConfigurationSource.Web || _pages.Get(Flow[i]) is not { } page)
+            if (i == CloudPage && state.Source != ConfigurationSource.Web || _pages.Get(Flow[i]) is not { } page)
                 continue;
             var result = await page.ConfigureAsync(state, default).ConfigureAwait(false);
             if (!result.IsSkip)
