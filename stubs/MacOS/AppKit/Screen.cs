@@ -1,6 +1,6 @@
 // Stand-in for the display, as text. A window, popover or alert shown or closed: one line names it; a shown one then
 // lists its controllers' outlets (`  name: Type "text" [hidden, disabled, on]`), controls made in code (`  -: …`)
-// and table rows. Commands (standard input, or Execute): `SELECTOR:`, `click OUTLET` (or a code-made button's title),
+// and table rows. Commands (standard input, or Execute): `SELECTOR:`, `click OUTLET` (or a code-made button's whole title),
 // `type OUTLET TEXT`, `answer N`, `show`. From standard input a command waits for the main loop to be idle and, up
 // to 10 seconds, for its target to be there and usable.
 using System.Reflection;
@@ -119,7 +119,7 @@ public static class Screen
                     return "no alert is open";
                 alert.Answer(int.Parse(n));
                 return null;
-            case ["click", var name]:
+            case ["click", _, ..] when string.Join(' ', words[1..]) is var name:
                 return Find(front, name) switch
                 {
                     null => $"no outlet {name} on the screen",
