@@ -36,5 +36,4 @@ public class ErrorCodeHelp
 {
     public string Title { get; init; } = "";
     public string Text { get; init; } = "";
-    public string? HelpUrl { get; init; }
 }

@@ -35,7 +35,6 @@ public class NiceErrorViewController : NSWindowController
         base.AwakeFromNib();
         lblTitle.StringValue = _help.Title;
         lblText.StringValue = _help.Text;
-        btnHelp.Hidden = string.IsNullOrEmpty(_help.HelpUrl);
         // Closed by any path, the dialog ends the program when asked to.
         Window.WillClose += (_, _) =>
         {
@@ -49,15 +48,6 @@ public class NiceErrorViewController : NSWindowController
 
     [Outlet]
     private NSTextField lblText { get; set; } = null!;
-
-    [Outlet]
-    private NSButton btnHelp { get; set; } = null!;
-
-    [Action("OnHelp:")]
-    private void OnHelp(NSObject sender)
-    {
-        NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(_help.HelpUrl!));
-    }
 
     [Action("OnClose:")]
     private void OnClose(NSObject sender) => Window.Close();
