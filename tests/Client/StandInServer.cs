@@ -9,7 +9,12 @@ public sealed class StandInServer : IDisposable
 {
     private readonly Process _process;
 
-    public StandInServer()
+    public StandInServer() : this(seed => seed)
+    {
+    }
+
+    /// <summary>One of its own, seeded from seed.json as the edit leaves it.</summary>
+    internal StandInServer(Func<string, string> edit)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -19,7 +24,9 @@ public sealed class StandInServer : IDisposable
         // tests/bin/<configuration>/<tfm>/ → stubs/Server/bin/<configuration>/<tfm>/
         var tfm = new DirectoryInfo(AppContext.BaseDirectory);
         var server = Path.Combine(tfm.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "Server");
-        _process = Process.Start("dotnet", [Path.Combine(server, "bin", tfm.Parent.Name, tfm.Name, "Server.dll"), $"{port}", Path.Combine(server, "seed.json")]);
+        var seed = Path.GetTempFileName();
+        File.WriteAllText(seed, edit(File.ReadAllText(Path.Combine(server, "seed.json"))));
+        _process = Process.Start("dotnet", [Path.Combine(server, "bin", tfm.Parent.Name, tfm.Name, "Server.dll"), $"{port}", seed]);
         using var http = new HttpClient();
         for (var i = 0; ; i++)
         {

@@ -76,6 +76,29 @@ public class WizardPageTests(StandInServer server) : IClassFixture<StandInServer
         Assert.Equal(environmentId, app.Setting("server.environmentId"));
     }
 
+    // A server that takes no Tags timeline: the publish page shows the others, with no tag-merge warning.
+    [Fact]
+    public void PublishSettingsWithoutTags()
+    {
+        using var noTags = new StandInServer(seed => seed.Replace("\"ManicTime/Tags\", ", ""));
+        using var app = Start();
+        var text = Walk(app, Server + $"type tbServerUrl {noTags.Url}server|click btnPositive=>[DeviceSelectionViewController]|" +
+            "click btnPositive=>[PublishSettingsViewController]");
+        Assert.Contains("-: NSButton \"Documents\" [on]\n  -: NSButton \"Screenshots\"\n", text);
+    }
+
+    // Each confirmation of a chosen device asks again, also after the step that took the first answer failed.
+    [Fact]
+    public void TakeoverAskedAgainAfterFailedStep()
+    {
+        var lost = new StandInServer(seed => seed);
+        using var app = Start();
+        Walk(app, Server + $"type tbServerUrl {lost.Url}server|click btnPositive=>[DeviceSelectionViewController]|" +
+            "click rbPublishAsExistingDevice|click btnPositive=>Are you sure");
+        lost.Dispose();
+        Walk(app, "answer 1|click btnPositive=>Are you sure|answer 2");
+    }
+
     // The client's own run: the sign-in page waits for its dialog on a worker while the main loop shows it.
     [Fact]
     public void CloudSignInRefusedRetryThenCancel()

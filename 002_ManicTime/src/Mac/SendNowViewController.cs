@@ -150,8 +150,11 @@ public class SendNowViewController : NSViewController
     [Action("OnSendNowClick:")]
     private void OnSendNowClick(NSObject _)
     {
-        // The sync is not awaited, so the popup closes without waiting for it.
-        _serverCompleteSynchronizationService.SynchronizeServerAsync(_globalAppSettings.GetSnapshot().GetServer().Id, CancellationToken.None).Forget();
+        // The sync is not awaited, so the popup closes without waiting for it. With no server
+        // configured nothing syncs, as in OnGoToServer.
+        var publishServer = _globalAppSettings.GetSnapshot().GetServer();
+        if (publishServer != null)
+            _serverCompleteSynchronizationService.SynchronizeServerAsync(publishServer.Id, CancellationToken.None).Forget();
 
         _closePopupWindow(_);
     }

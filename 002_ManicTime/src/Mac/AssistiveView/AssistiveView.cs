@@ -131,11 +131,13 @@ end tell";
         _globalAppSettings
             .GetSnapshot();
 
+        // Read before the await: the window and this controller are disposed once it closes.
+        var dontShowAgain = cbDontShowAgain.State == NSCellStateValue.On;
         using var updater = await _globalAppSettings
             .GetUpdaterAsync()
             .ConfigureAwait(false);
 
-        updater.Update("tracking.dontShowAccessibilityView", cbDontShowAgain.State == NSCellStateValue.On, UpdateOptions.Undoing);
+        updater.Update("tracking.dontShowAccessibilityView", dontShowAgain, UpdateOptions.Undoing);
         await updater.CommitAsync().ConfigureAwait(false);
     }
 }

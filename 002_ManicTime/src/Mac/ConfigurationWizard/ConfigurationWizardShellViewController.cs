@@ -166,13 +166,20 @@ namespace ManicTime.Mac.ConfigurationWizard
             // updated.
             SetButtonContent(ConfigurationButtons.NextCancel);
 
-            // reset controller state and do the first MoveNext
+            // reset controller state and, once it succeeded, do the first MoveNext. A finished step has
+            // set Next for its page; otherwise Next is enabled here and the step's fault is logged.
             Task.Run(ResetControllerState)
-                .ContinueWith(_ => DoMoveNextAsync(ConfigurationRequestAction.NextStep))
-                .ContinueWith(_ => InvokeOnMainThread(() =>
+                .ContinueWith(_ => DoMoveNextAsync(ConfigurationRequestAction.NextStep), TaskContinuationOptions.OnlyOnRanToCompletion)
+                .Unwrap()
+                .ContinueWith(step =>
                 {
-                    btnPositive.Enabled = true;
-                }))
+                    InvokeOnMainThread(() =>
+                    {
+                        btnPositive.Enabled = true;
+                    });
+                    return step;
+                }, TaskContinuationOptions.NotOnRanToCompletion)
+                .Unwrap()
                 .Forget();
         }
 

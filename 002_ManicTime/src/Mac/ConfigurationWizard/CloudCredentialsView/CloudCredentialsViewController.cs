@@ -291,15 +291,15 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
                 System.Threading.Monitor.Enter(_invocationCancellationSyncRoot);
             });
 
-            _invocationCancellationTokenSource = new CancellationTokenSource();
-            cancellationToken = _invocationCancellationTokenSource.Token;
+            var cancellationTokenSource = _invocationCancellationTokenSource = new CancellationTokenSource();
+            cancellationToken = cancellationTokenSource.Token;
 
             return new Disposable(() =>
             {
-                // Reads the field when disposed, so whichever source is current at that moment is
-                // disposed.
-                _invocationCancellationTokenSource?.Dispose();
-                _invocationCancellationTokenSource = null;
+                // Disposes this attempt's own source; the field is cleared only while it still holds
+                // it, so a later attempt's source stays there to be cancelled.
+                Interlocked.CompareExchange(ref _invocationCancellationTokenSource, null, cancellationTokenSource);
+                cancellationTokenSource.Dispose();
 
                 InvokeOnMainThread(() =>
                 {

@@ -29,6 +29,8 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
 
         private TableSetup _tableSetup;
 
+        private NSView _table;
+
         private string _selectedEnvironmentId;
 
         public DeviceSelectionViewController(IntPtr handle)
@@ -64,8 +66,8 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             _tableSetup = new TableSetup();
             _tableSetup.ItemSelected += TableSetupOnItemSelected;
 
-            NSView table = _tableSetup.SetupTableView(boundsTableView, items);
-            deviceListContentView.AddSubview(table);
+            _table = _tableSetup.SetupTableView(boundsTableView, items);
+            deviceListContentView.AddSubview(_table);
 
             // The wizard starts on "new device", so the device list stays disabled until "existing
             // device" is chosen.
@@ -86,6 +88,9 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
         public override void ViewWillDisappear()
         {
             _tableSetup.ItemSelected -= TableSetupOnItemSelected;
+            rbPublishAsNewDevice.Activated -= RbPublishAsNewDeviceOnActivated;
+            rbPublishAsExistingDevice.Activated -= RbPublishAsExistingDeviceOnActivated;
+            _table.RemoveFromSuperview();
             base.ViewWillDisappear();
         }
 
@@ -184,6 +189,8 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             // is skipped or because "new device" is chosen.
             var environment = _preferences.Skip || IsPublishAsNewDeviceSelected() ? null : _selectedEnvironmentId;
             var configurationState = _configurationService.ConfirmDeviceSelectionView(state, _acknowledgeTakeoverOnConfirmPrompt, environment, _preferences);
+            // Cleared once passed on, so the next confirmation asks again.
+            _acknowledgeTakeoverOnConfirmPrompt = false;
             if (configurationState.DeviceSelectionViewPreferences.ShowTakeoverPromptOnConfirm)
             {
                 const string promptMessage =
@@ -207,9 +214,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
                     throw new TaskCanceledException(promptMessage, null, cancellationToken);
                 }
 
-                // Repeats the confirmation, now passing the acknowledgement. This flag is never
-                // cleared, so once it is accepted, later confirmations on this controller skip the
-                // question.
+                // Repeats the confirmation, now passing the acknowledgement for this one call.
                 return await ConfirmAsync(state, cancellationToken).ConfigureAwait(false);
             }
 

@@ -22,6 +22,7 @@ public class PublishSettingsViewController :
     private NSButton _publishScreenshotsButton;
     private Action<Action<NSButton>> _invokeCancelCommand;
     private NSTextField _tagMergeWarning;
+    private NSStackView _stackPanel;
     private bool _showTagMergeWarningIfSendingTags;
 
     public PublishSettingsViewController(
@@ -60,7 +61,7 @@ public class PublishSettingsViewController :
         _timelineList =
             [];
 
-        var stackPanel = new NSStackView(contentViewTimelines.Bounds) { Orientation = NSUserInterfaceLayoutOrientation.Vertical };
+        var stackPanel = _stackPanel = new NSStackView(contentViewTimelines.Bounds) { Orientation = NSUserInterfaceLayoutOrientation.Vertical };
 
         _preferences
             .AvailableTimelines
@@ -141,6 +142,8 @@ public class PublishSettingsViewController :
         // ViewWillAppear subscribes on every appearance, so this unsubscribe keeps a single
         // handler attached.
         btnConfigureConnection.Activated -= BtnConfigureConnectionOnActivated;
+        // The checkboxes are built again when the view appears again.
+        _stackPanel.RemoveFromSuperview();
 
         base.ViewWillDisappear();
     }
@@ -174,12 +177,11 @@ public class PublishSettingsViewController :
     {
         InvokeOnMainThread(() =>
         {
-            // Single expects exactly one Tags entry in the list, matched case-sensitively, and
-            // throws if there is none or more than one. The warning field is only assigned when
-            // the Tags checkbox was built with its wrapper.
-            var shouldShow = _showTagMergeWarningIfSendingTags && _timelineList.Single(a => a.Timeline.SchemaName == "ManicTime/Tags").View.State == NSCellStateValue.On;
+            // The Tags entry is matched as ViewWillAppear matched it. Without one there is no
+            // checkbox and no warning field, and nothing to show.
+            var shouldShow = _showTagMergeWarningIfSendingTags && _timelineList.FirstOrDefault(a => a.Timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags")).View?.State == NSCellStateValue.On;
 
-            _tagMergeWarning.Hidden = !shouldShow;
+            _tagMergeWarning?.Hidden = !shouldShow;
         });
     }
 
