@@ -53,6 +53,7 @@ namespace ManicTime.Mac
 
         private IDisposable? _offTheRecordChangedSubscription;
         private IDisposable? _versionUpdateAvailabilitySubscription;
+        private MouseHandlerNSViewOverlay? _mouseHandlerOverlay;
         private ConfigureServerViewController _configureServerViewController = null!;
         private SendNowViewController _sendNowViewController = null!;
 
@@ -165,8 +166,8 @@ namespace ManicTime.Mac
             // The view is filled from current snapshots before the subscriptions start delivering
             // changes.
             SetInitialState();
-            var mouseHandlerOverlay = new MouseHandlerNSViewOverlay(btnPopUpOffTheRecord, HandleBtnPopUpOffTheRecordClick);
-            View.AddSubview(mouseHandlerOverlay);
+            _mouseHandlerOverlay = new MouseHandlerNSViewOverlay(btnPopUpOffTheRecord, HandleBtnPopUpOffTheRecordClick);
+            View.AddSubview(_mouseHandlerOverlay);
 
             // Updates are moved to the task pool, and each handler then marshals to the UI with
             // SynchronizationContext.Send. Send blocks that pool thread until the UI has applied
@@ -218,6 +219,8 @@ namespace ManicTime.Mac
             // updates to the hidden view.
             _offTheRecordChangedSubscription?.Dispose();
             _versionUpdateAvailabilitySubscription?.Dispose();
+            // The overlay is added again when the view appears again.
+            _mouseHandlerOverlay?.RemoveFromSuperview();
 
             base.ViewWillDisappear();
         }

@@ -20,6 +20,8 @@ namespace ManicTime.Mac
         internal static extern nint IORegistryEntryCreateCFProperty(uint entry, nint key, nint allocator, uint options);
         [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", EntryPoint = "IOObjectRelease")]
         internal static extern int IOObjectRelease(uint obj);
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFRelease")]
+        internal static extern void CFRelease(nint cf);
         [DllImport("/System/Library/Frameworks/ApplicationServices.framework/ApplicationServices", EntryPoint = "AXAPIEnabled")]
         internal static extern bool AXAPIEnabled();
         [DllImport("/System/Library/Frameworks/ApplicationServices.framework/ApplicationServices", EntryPoint = "AXIsProcessTrustedWithOptions")]

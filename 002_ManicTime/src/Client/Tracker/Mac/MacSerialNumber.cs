@@ -27,6 +27,7 @@ public class MacSerialNumber
             if (serialNumberAsCFString != IntPtr.Zero)
             {
                 serialNumber = CoreFoundation.CFString.FromHandle(serialNumberAsCFString);
+                NativeFunctions.CFRelease(serialNumberAsCFString);
             }
 
             // The service is released only when one was found.

@@ -72,13 +72,12 @@ internal class VersionCheckService : IStartupService
             cancellationToken.ThrowIfCancellationRequested();
             try
             {
-                // Turning the setting off ends the loop for good; it does not restart until the
-                // flag would be reset, which never happens here.
-                if (!_globalAppSettings.GetSnapshot().Get<bool>("automaticVersionCheck.enabled"))
+                // While the setting is off the check is skipped, not the loop, so turning it on
+                // again resumes the checks.
+                if (_globalAppSettings.GetSnapshot().Get<bool>("automaticVersionCheck.enabled"))
                 {
-                    return;
+                    _ = await _versionChecker.CheckForNewVersionAsync(cancellationToken).ConfigureAwait(false);
                 }
-                _ = await _versionChecker.CheckForNewVersionAsync(cancellationToken).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
