@@ -6,11 +6,12 @@ using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 
 namespace ManicTime.Mac.ConfigurationWizard {
 	public interface IConfigurationViewCommandInvoker {
-		void SetInvokeCommands (global::System.Action<bool> setIsRefreshing, ref global::System.EventHandler onTaskCancel, global::System.Action<global::System.Action<global::AppKit.NSButton>> invokeNextCommand, global::System.Action<global::System.Action<global::AppKit.NSButton>> invokeCancelCommand);
+		void SetInvokeCommands (Action<bool> setIsRefreshing, ref EventHandler onTaskCancel, Action<Action<NSButton>> invokeNextCommand, Action<Action<NSButton>> invokeCancelCommand);
 		bool OverridesNextCommand { get; }
 	}
 	public interface IOverrideResponseAction {
-		global::ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard.ConfigurationResponseAction? CustomResponseAction { get; }
+		ConfigurationResponseAction? CustomResponseAction { get; }
+
 	}
 }
 #nullable disable

@@ -212,25 +212,25 @@ namespace ManicTime.Mac.ConfigurationWizard
         {
             // Only subviews implementing IConfigurationWizardView are removed. Any other subviews
             // of contentView stay.
-            contentView.Subviews.OfType<IConfigurationWizardView>().Cast<NSView>().Each((g) =>
+            contentView.Subviews.OfType<IConfigurationWizardView>().Cast<NSView>().Each(view =>
             {
-                g.RemoveFromSuperview();
+                view.RemoveFromSuperview();
             });
 
             var nsSubView = currentView.View;
             // The window content is the page size plus 50 points. For a 400x300 page the content
             // is 400x350, and contentView is placed at y = 350 - 300 = 50 (AppKit origin is
             // bottom-left), leaving a 50-point strip below it.
-            var contentSize = new CoreGraphics.CGSize(nsSubView.Frame.Width, nsSubView.Frame.Height + 50);
+            var contentSize = new CGSize(nsSubView.Frame.Width, nsSubView.Frame.Height + 50);
             Window.SetContentSize(contentSize);
-            var oldFrameSize = new CoreGraphics.CGRect(
+            var contentFrame = new CGRect(
                 x: 0,
                 y: contentSize.Height - nsSubView.Frame.Height,
                 width: nsSubView.Frame.Width,
                 height: nsSubView.Frame.Height
             );
 
-            contentView.Frame = oldFrameSize;
+            contentView.Frame = contentFrame;
             // The page keeps its own frame when contentView is resized.
             contentView.AutoresizesSubviews = false;
             contentView.AddSubview(currentView.View);
@@ -402,9 +402,9 @@ namespace ManicTime.Mac.ConfigurationWizard
         {
             // With a zero timeout, a null lock means a step is already running. The cancel then
             // stops that work instead of queueing behind it.
-            using (var lk = await _moveNextLock.TryLockAsync(TimeSpan.Zero).ConfigureAwait(false))
+            using (var heldLock = await _moveNextLock.TryLockAsync(TimeSpan.Zero).ConfigureAwait(false))
             {
-                if (lk == null)
+                if (heldLock == null)
                 {
                     OnCancelTask();
                     return;
@@ -499,10 +499,9 @@ namespace ManicTime.Mac.ConfigurationWizard
 
         private void ShowError(Exception e)
         {
-            var ex = e;
             InvokeOnMainThread(() =>
             {
-                _errorService.ShowError(ex, false);
+                _errorService.ShowError(e, false);
             });
         }
 
@@ -545,7 +544,8 @@ namespace ManicTime.Mac.ConfigurationWizard
                         ConfigurationButtons.CancelHidden => ConfigurationRequestAction.Cancel,
                         ConfigurationButtons.Hidden => ConfigurationRequestAction.Cancel,
                         ConfigurationButtons.OkHidden => ConfigurationRequestAction.NextStep,
-                        var _ => throw new ArgumentOutOfRangeException()
+                        _ => throw new ArgumentOutOfRangeException()
+
                     })
                 .Forget();
 

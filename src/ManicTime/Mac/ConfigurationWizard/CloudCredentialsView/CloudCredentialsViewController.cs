@@ -246,10 +246,10 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
                         View.Window.ShowConfirmBox(
                             "Connection failed",
                             "There was an error configuring your cloud subscription. Please login again.",  
-                            a =>
+                            buttonIndex =>
                             {
                                 // Index 0 is "Cancel", the first entry in the button array.
-                                if (a == 0)
+                                if (buttonIndex == 0)
                                 {
                                     isCancel = true;
                                 }
@@ -281,14 +281,15 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
             // Only one sign-in attempt runs at a time; any earlier one is cancelled.
             if (_invocationCancellationTokenSource != null && !_invocationCancellationTokenSource.IsCancellationRequested)
             {
-                _invocationCancellationTokenSource?.Cancel();
+                _invocationCancellationTokenSource.Cancel();
             }
 
             InvokeOnMainThread(() =>
             {
                 // Enter and Exit both run on the main thread, because a monitor must be released
                 // by the thread that acquired it.
-                System.Threading.Monitor.Enter(_invocationCancellationSyncRoot);
+                Monitor.
+Enter(_invocationCancellationSyncRoot);
             });
 
             var cancellationTokenSource = _invocationCancellationTokenSource = new CancellationTokenSource();
@@ -303,7 +304,8 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
 
                 InvokeOnMainThread(() =>
                 {
-                    System.Threading.Monitor.Exit(_invocationCancellationSyncRoot);
+                    Monitor.
+Exit(_invocationCancellationSyncRoot);
                 });
             });
         }

@@ -7,7 +7,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView;
 [Register("DeviceSelectionView")]
 public class DeviceSelectionView : NSView, IConfigurationWizardView
 {
-	public DeviceSelectionView(nint handle) : base((NativeHandle)handle)
+	public DeviceSelectionView(nint handle) : base(handle)
 	{
 		Initialize();
 	}

@@ -60,7 +60,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             rbPublishAsExistingDevice.Activated += RbPublishAsExistingDeviceOnActivated;
 
             TableViewItem[] items = _preferences.Environments
-                .Select(a => new TableViewItem(a.EnvironmentId, a.DisplayName, a.LastUpdateTime.ToClockLocalTime().ToString("f"))).ToArray();
+                .Select(environment => new TableViewItem(environment.EnvironmentId, environment.DisplayName, environment.LastUpdateTime.ToClockLocalTime().ToString("f"))).ToArray();
             CGRect boundsTableView = deviceListContentView.Bounds;
 
             _tableSetup = new TableSetup();
@@ -142,11 +142,11 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
                             "This device is already published on the server.\n" +
                             "If you continue, all data from the device on the server will replace the data on this machine. Would you like to continue?";
                         var mre = new ManualResetEventSlim(false);
-                        Action<int> onResult = a =>
+                        Action<int> onResult = buttonIndex =>
                         {
                             // Only result 0 counts as consent. Any other result leaves the flag
                             // false, and the step is cancelled below.
-                            if (a == 0)
+                            if (buttonIndex == 0)
                             {
                                 _acknowledgeTakeoverPrompt = true;
                             }
@@ -187,8 +187,9 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
         {
             // A null environment means no existing device is taken over, either because the step
             // is skipped or because "new device" is chosen.
-            var environment = _preferences.Skip || IsPublishAsNewDeviceSelected() ? null : _selectedEnvironmentId;
-            var configurationState = _configurationService.ConfirmDeviceSelectionView(state, _acknowledgeTakeoverOnConfirmPrompt, environment, _preferences);
+            var environmentId = _preferences.Skip || IsPublishAsNewDeviceSelected() ? null : _selectedEnvironmentId;
+            var configurationState = _configurationService.ConfirmDeviceSelectionView(state, _acknowledgeTakeoverOnConfirmPrompt, environmentId, _preferences);
+
             // Cleared once passed on, so the next confirmation asks again.
             _acknowledgeTakeoverOnConfirmPrompt = false;
             if (configurationState.DeviceSelectionViewPreferences.ShowTakeoverPromptOnConfirm)
@@ -197,9 +198,9 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
                     "Your tracked data will be deleted and replaced with the data from the selected device.\n" +
                     "The selected device will no longer be able to send data to the server, so use this option only if selected device will no longer be active.";
                 var mre = new ManualResetEventSlim(false);
-                Action<int> onResult = a =>
+                Action<int> onResult = buttonIndex =>
                 {
-                    if (a == 0)
+                    if (buttonIndex == 0)
                     {
                         _acknowledgeTakeoverOnConfirmPrompt = true;
                     }

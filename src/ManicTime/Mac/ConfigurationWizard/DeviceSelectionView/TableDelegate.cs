@@ -7,7 +7,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
     {
         readonly TableViewItem[] _values;
 
-        const string identifer = "myCellIdentifier";
+        const string identifier = "myCellIdentifier";
 
         public TableViewItem? this[nint index]
         {
@@ -31,11 +31,11 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
         {
             // Reuses a queued cell with the same identifier; a new text field is built only when
             // none is available.
-            NSTextField? cell = (NSTextField?)tableView.MakeView(identifer, this);
+            NSTextField? cell = (NSTextField?)tableView.MakeView(identifier, this);
             if (cell == null)
             {
                 cell = new NSTextField();
-                cell.Identifier = identifer;
+                cell.Identifier = identifier;
                 cell.Bordered = false;
                 cell.Selectable = true;
                 cell.DrawsBackground = false;
@@ -45,11 +45,13 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             // These identifiers must match the column names created in TableSetup.
             if (tableColumn!.Identifier == "device")
             {
-                cell.StringValue = (NSString)this[row]!.DeviceDisplay;
+                cell.StringValue = this
+[row]!.DeviceDisplay;
             }
             else if (tableColumn!.Identifier == "lastUpdated")
             {
-                cell.StringValue = (NSString)this[row]!.LastUpdateDisplay;
+                cell.StringValue = this
+[row]!.LastUpdateDisplay;
             }
 
             cell.Cell!.Wraps = false;

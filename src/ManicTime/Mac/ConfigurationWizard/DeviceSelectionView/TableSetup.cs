@@ -19,15 +19,19 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
                 Frame = frame
             };
 
-            var devceColumn = new NSTableColumn("device");
-            devceColumn.HeaderCell.StringValue = "Device";
-            devceColumn.Width = 140;
-            var environmentIdColumn = new NSTableColumn("lastUpdated");
-            environmentIdColumn.HeaderCell.StringValue = "Last updated";
-            environmentIdColumn.Width = 220;
+            var deviceColumn = new NSTableColumn("device");
+            deviceColumn.HeaderCell.StringValue = "Device";
+            deviceColumn.Width = 140;
+            var lastUpdatedColumn
+ = new NSTableColumn("lastUpdated");
+            lastUpdatedColumn
+.HeaderCell.StringValue = "Last updated";
+            lastUpdatedColumn
+.Width = 220;
 
-            _tableView.AddColumn(devceColumn);
-            _tableView.AddColumn(environmentIdColumn);
+            _tableView.AddColumn(deviceColumn);
+            _tableView.AddColumn(lastUpdatedColumn
+);
 
             var tableDelegate = new TableDelegate(items);
             _tableView.Delegate = tableDelegate;

@@ -7,7 +7,7 @@ namespace ManicTime.Mac.ConfigurationWizard.FinishConfigurationView;
 [Register("FinishConfigurationView")]
 public class FinishConfigurationView : NSView, IConfigurationWizardView
 {
-	public FinishConfigurationView(nint handle) : base((NativeHandle)handle)
+	public FinishConfigurationView(nint handle) : base(handle)
 	{
 		Initialize();
 	}

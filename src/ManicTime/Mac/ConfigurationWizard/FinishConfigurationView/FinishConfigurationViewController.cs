@@ -18,7 +18,7 @@ public class FinishConfigurationViewController : NSViewController, IFinishConfig
 
 	public new FinishConfigurationView View => (FinishConfigurationView)base.View;
 
-	public FinishConfigurationViewController(nint handle) : base((NativeHandle)handle)
+	public FinishConfigurationViewController(nint handle) : base(handle)
 	{
 		Initialize();
 	}

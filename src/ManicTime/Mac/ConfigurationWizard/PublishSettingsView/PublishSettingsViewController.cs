@@ -65,19 +65,19 @@ public class PublishSettingsViewController :
 
         _preferences
             .AvailableTimelines
-            .Each(a =>
+            .Each(timeline =>
             {
-                var displayName = ChangeLogSchemas.GetDisplayName(a.SchemaName) ?? a.SchemaName;
+                var displayName = ChangeLogSchemas.GetDisplayName(timeline.SchemaName) ?? timeline.SchemaName;
 
-                var isChecked = _preferences.PublishTimelineTypes.Contains(a.SchemaName, StringComparer.OrdinalIgnoreCase);
+                var isChecked = _preferences.PublishTimelineTypes.Contains(timeline.SchemaName, StringComparer.OrdinalIgnoreCase);
                 // All timeline checkboxes share one enabled flag.
                 var isEnabled = _preferences.CanUpdateTimelines;
 
                 // Only the Tags checkbox is wrapped with the warning label. The checkbox itself,
                 // not its panel, is stored so GetUiSettings can read its state.
-                var button = ((a.SchemaName.EqualsIgnoringCase("ManicTime/Tags") ? CreateCheckbox(displayName, isChecked, isEnabled, visible: true, InsertTagMergeWarning) : CreateCheckbox(displayName, isChecked, isEnabled, visible: true))!);
+                var button = timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags") ? CreateCheckbox(displayName, isChecked, isEnabled, visible: true, InsertTagMergeWarning) : CreateCheckbox(displayName, isChecked, isEnabled, visible: true);
 
-                _timelineList.Add((a, button));
+                _timelineList.Add((timeline, button));
             });
 
         _publishScreenshotsButton = CreateCheckbox(
@@ -158,8 +158,8 @@ public class PublishSettingsViewController :
         InvokeOnMainThread(() =>
         {
             timelines = _timelineList
-                .Where(a => a.View.State == NSCellStateValue.On)
-                .Select(a => a.Timeline)
+                .Where(entry => entry.View.State == NSCellStateValue.On)
+                .Select(entry => entry.Timeline)
                 .ToArray();
 
             publishScreenshots = _publishScreenshotsButton.State == NSCellStateValue.On;
@@ -168,7 +168,7 @@ public class PublishSettingsViewController :
         return (timelines, publishScreenshots);
     }
 
-    private void SwitchViewOnActivated(object a, EventArgs b)
+    private void SwitchViewOnActivated(object sender, EventArgs e)
     {
         RefreshTagMergeWarning();
     }
@@ -179,7 +179,7 @@ public class PublishSettingsViewController :
         {
             // The Tags entry is matched as ViewWillAppear matched it. Without one there is no
             // checkbox and no warning field, and nothing to show.
-            var shouldShow = _showTagMergeWarningIfSendingTags && _timelineList.FirstOrDefault(a => a.Timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags")).View?.State == NSCellStateValue.On;
+            var shouldShow = _showTagMergeWarningIfSendingTags && _timelineList.FirstOrDefault(entry => entry.Timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags")).View?.State == NSCellStateValue.On;
 
             _tagMergeWarning?.Hidden = !shouldShow;
         });
@@ -193,7 +193,7 @@ public class PublishSettingsViewController :
 
     public async Task<ViewConfigurationResult> ConfigureAsync(ConfigurationState state, CancellationToken cancellationToken)
     {
-        (ConfigurationState newState, ConfigurationButtons buttons, ConfigurationResponseAction previousButtonAction) = await _configurationService.ConfigurePublishSettingsViewAsync(state, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+        (ConfigurationState newState, ConfigurationButtons buttons, ConfigurationResponseAction responseAction) = await _configurationService.ConfigurePublishSettingsViewAsync(state, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 
         // Kept for ViewWillAppear and ConfirmAsync, which both read these preferences.
         _preferences = newState.PublishSettingsViewPreferences;
@@ -205,24 +205,25 @@ public class PublishSettingsViewController :
             return ViewConfigurationResult.Skip;
         }
 
-        return ViewConfigurationResult.LoadWithConfiguration(buttons, previousButtonAction);
+        return ViewConfigurationResult.LoadWithConfiguration(buttons, responseAction);
     }
 
     public Task<ConfigurationState> ConfirmAsync(ConfigurationState state, CancellationToken cancellationToken)
     {
-        (SettingsServerTimeline[] timelines, bool publishScreenshots) = !_preferences.Skip ? GetUiSettings() : (_preferences.AvailableTimelines.Where(a => _preferences.PublishTimelineTypes.Contains(a.SchemaName, StringComparer.OrdinalIgnoreCase)).ToArray(), _preferences.PublishScreenshots);
+        (SettingsServerTimeline[] timelines, bool publishScreenshots) = !_preferences.Skip ? GetUiSettings() : (_preferences.AvailableTimelines.Where(timeline => _preferences.PublishTimelineTypes.Contains(timeline.SchemaName, StringComparer.OrdinalIgnoreCase)).ToArray(), _preferences.PublishScreenshots);
 
         return Task.FromResult(_configurationService.ConfirmPublishSettingsView(state, timelines, publishScreenshots, false));
     }
 
-    private void BtnConfigureConnectionOnActivated(object a, EventArgs b)
+    private void BtnConfigureConnectionOnActivated(object sender, EventArgs e)
     {
         // The response action is set before the cancel button is clicked, so the cancel handling
         // sees ShowEditServer. Nothing happens until SetInvokeCommands has supplied the invoker.
-        _invokeCancelCommand?.Invoke(c =>
+        _invokeCancelCommand?.Invoke(cancelButton =>
         {
             CustomResponseAction = ConfigurationResponseAction.ShowEditServer;
-            c.PerformClick(this);
+            cancelButton.PerformClick(this);
+
         });
     }
 
