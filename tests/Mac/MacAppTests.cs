@@ -14,7 +14,7 @@ using Tests.Client;
 
 namespace Tests.Mac;
 
-// The Mac client's jobs on its text screen. One collection: the screen and the clock are shared.
+// The Mac client driven on its text screen. One collection: the screen and the clock are shared.
 [Collection("ObservableClock")]
 public class MacAppTests(StandInServer server) : IClassFixture<StandInServer>
 {
@@ -195,13 +195,13 @@ public class MacAppTests(StandInServer server) : IClassFixture<StandInServer>
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void ErrorDialogCancelClosesAndExitsWhenAsked(bool closeOnExit)
+    public void ErrorDialogCancelClosesAndExitsWhenAsked(bool exitOnClose)
     {
         using var app = new App();
         var exited = false;
-        AppDelegate.BuildContainer(() => exited = true).Resolve<ErrorService>().ShowError(new Exception("boom"), closeOnExit);
+        AppDelegate.BuildContainer(() => exited = true).Resolve<ErrorService>().ShowError(new Exception("boom"), exitOnClose);
         Assert.Contains("== closed window SendErrorView", app.Run("OnCancel:"));
-        Assert.Equal(closeOnExit, exited);
+        Assert.Equal(exitOnClose, exited);
     }
 
     [Fact]

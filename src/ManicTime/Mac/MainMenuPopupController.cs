@@ -184,16 +184,16 @@ namespace ManicTime.Mac
 
         private bool HandleBtnPopUpOffTheRecordClick(NSEvent theEvent)
         {
-            var isOffTheRecord = false;
             // OnOffTheRecordChanged sets On while tracking is on the record. So true here means
             // tracking is running and the off-the-record choices should be offered.
-            isOffTheRecord = menuItemOffTheRecordState.State == NSCellStateValue.On;
+            var isOnTheRecord = menuItemOffTheRecordState.State == NSCellStateValue.On;
 
             // With the item Off, tracking is already off the record. This passes false to go back
             // on the record and closes the popup without showing the menu.
-            if (!isOffTheRecord)
+            if (!isOnTheRecord)
             {
-                _manualOffTheRecordSchedule.SetOffTheRecord(isOffTheRecord);
+                _manualOffTheRecordSchedule.SetOffTheRecord(false);
+
                 _closePopupWindow!(menuItemOffTheRecordState);
                 return true;                
             }

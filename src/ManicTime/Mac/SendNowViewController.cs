@@ -114,7 +114,7 @@ public class SendNowViewController : NSViewController
     private NSButton SendNowButton { get => _sendNowButton; set => _sendNowButton = value; }
 
     [Action("OnGoToServer:")]
-    private void OnGoToServer(NSObject _)
+    private void OnGoToServer(NSObject sender)
     {
         var settings = _globalAppSettings.GetSnapshot();
         var publishServer = settings.GetServer();
@@ -131,11 +131,12 @@ public class SendNowViewController : NSViewController
             });
         }
 
-        _closePopupWindow(_);
+        _closePopupWindow(sender);
+
     }
 
     [Action("OnSendDataError:")]
-    private void OnSendDataError(NSObject _)
+    private void OnSendDataError(NSObject sender)
     {
         // The cache is read again on click, so the error shown is the current one. If it has
         // cleared, the popup just closes.
@@ -144,11 +145,12 @@ public class SendNowViewController : NSViewController
         if (error != null)
             _errorService.ShowError(error);
 
-        _closePopupWindow(_);
+        _closePopupWindow(sender);
+
     }
 
     [Action("OnSendNowClick:")]
-    private void OnSendNowClick(NSObject _)
+    private void OnSendNowClick(NSObject sender)
     {
         // The sync is not awaited, so the popup closes without waiting for it. With no server
         // configured nothing syncs, as in OnGoToServer.
@@ -156,18 +158,20 @@ public class SendNowViewController : NSViewController
         if (publishServer != null)
             _serverCompleteSynchronizationService.SynchronizeServerAsync(publishServer.Id, CancellationToken.None).Forget();
 
-        _closePopupWindow(_);
+        _closePopupWindow(sender);
+
     }
 
     [Action("OnTagSyncError:")]
-    private void OnTagSyncError(NSObject _)
+    private void OnTagSyncError(NSObject sender)
     {
         var viewItem = _serverStatusCache.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance);
         var error = viewItem.TagSync.Error;
         if (error != null)
             _errorService.ShowError(error);
 
-        _closePopupWindow(_);
+        _closePopupWindow(sender);
+
     }
 
     private void ReleaseDesignerOutlets()

@@ -38,7 +38,8 @@ end tell";
 
     private readonly GlobalAppSettings _globalAppSettings;
 
-    public AssistiveViewController(nint handle) : base((NativeHandle)handle)
+    public AssistiveViewController(nint handle) : base(handle)
+
     {
     }
 

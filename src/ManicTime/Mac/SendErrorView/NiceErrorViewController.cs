@@ -14,7 +14,7 @@ public class NiceErrorViewController : NSWindowController
 {
     private readonly IApplicationController _applicationController;
     private ErrorCodeHelp _help = null!;
-    private bool _closeOnExit;
+    private bool _exitOnClose;
 
     public NiceErrorViewController(IApplicationController applicationController) : base("NiceErrorView")
     {
@@ -22,12 +22,12 @@ public class NiceErrorViewController : NSWindowController
     }
 
     /// <summary>
-    /// Call before the window loads; closeOnExit ends the program when the dialog closes.
+    /// Call before the window loads; exitOnClose ends the program when the dialog closes.
     /// </summary>
-    public void Init(Exception exception, ErrorCodeHelp help, bool closeOnExit)
+    public void Init(Exception exception, ErrorCodeHelp help, bool exitOnClose)
     {
         _help = help;
-        _closeOnExit = closeOnExit;
+        _exitOnClose = exitOnClose;
     }
 
     public override void AwakeFromNib()
@@ -38,7 +38,7 @@ public class NiceErrorViewController : NSWindowController
         // Closed by any path, the dialog ends the program when asked to.
         Window.WillClose += (_, _) =>
         {
-            if (_closeOnExit)
+            if (_exitOnClose)
                 _applicationController.ExitAsync().Forget();
         };
     }

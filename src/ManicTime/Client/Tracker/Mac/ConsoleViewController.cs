@@ -1,6 +1,8 @@
 using AppKit;
 using Foundation;
 using ManicTime.Client.ApplicationControlling;
+using Oblatix.ManicTime.Shared.ConsoleWriting;
+
 
 namespace ManicTime.Client.Tracker.Mac
 {
@@ -39,7 +41,7 @@ namespace ManicTime.Client.Tracker.Mac
 			}
 		}
 		
-		public Oblatix.ManicTime.Shared.ConsoleWriting.MemoryConsoleWriterOutput ConsoleWriterOutput { get; set; }
+		public MemoryConsoleWriterOutput ConsoleWriterOutput { get; set; }
 
 		public ConsoleViewController (IntPtr handle) : base (handle)
 		{
@@ -92,22 +94,22 @@ namespace ManicTime.Client.Tracker.Mac
 		/// Builds one coloured line, for example an Error entry "Done" with NewLine gives "Done"
 		/// plus Environment.NewLine, all red.
 		/// </summary>
-		private NSMutableAttributedString EntryToConsoleString(Oblatix.ManicTime.Shared.ConsoleWriting.MemoryConsoleWriterEntry consoleWriterEntry)
+		private NSMutableAttributedString EntryToConsoleString(MemoryConsoleWriterEntry consoleWriterEntry)
 		{
 			string entryString = consoleWriterEntry.Entry +
-			                     (consoleWriterEntry.LineEnding == Oblatix.ManicTime.Shared.ConsoleWriting.ConsoleLineEnding.NewLine
+			                     (consoleWriterEntry.LineEnding == ConsoleLineEnding.NewLine
 				                     ? Environment.NewLine
 				                     : "");
 			NSColor consoleStringColor;
 			switch (consoleWriterEntry.EntryType)
 			{
-				case Oblatix.ManicTime.Shared.ConsoleWriting.ConsoleWriterEntryType.Warning:
+				case ConsoleWriterEntryType.Warning:
 					consoleStringColor = NSColor.Orange;
 					break;
-				case Oblatix.ManicTime.Shared.ConsoleWriting.ConsoleWriterEntryType.Success:
+				case ConsoleWriterEntryType.Success:
 					consoleStringColor = NSColor.Green;
 					break;
-				case Oblatix.ManicTime.Shared.ConsoleWriting.ConsoleWriterEntryType.Error:
+				case ConsoleWriterEntryType.Error:
 					consoleStringColor = NSColor.Red;
 					break;
 				default:

@@ -24,7 +24,7 @@ public class ErrorService
         _errorCodeResourceCache = errorCodeResourceCache;
     }
 
-    public void ShowError(Exception exception, bool closeOnExit = false)
+    public void ShowError(Exception exception, bool exitOnClose = false)
     {
         // Check whether this is a known error code
         var exceptionInfo = Oblatix.ManicTime.Shared.ExceptionInfo.Create(exception);
@@ -42,18 +42,19 @@ public class ErrorService
             if (resource != null)
             {
                 // Show a nice error
-                var editor = _niceErrorViewController.Invoke();
-                // Each call builds a fresh controller from the factory; closeOnExit is passed
+                var niceErrorViewController = _niceErrorViewController.Invoke();
+                // Each call builds a fresh controller from the factory; exitOnClose is passed
                 // through unchanged.
-                editor.Init(exception, resource, closeOnExit);
-                WindowHelper.OpenTopWindow(editor, null);
+                niceErrorViewController.Init(exception, resource, exitOnClose);
+                WindowHelper.OpenTopWindow(niceErrorViewController, null);
                 return;
             }
         }
 
         // Show the standard error dialog prompting to submit feedback
         var sendErrorViewController = _sendErrorViewController.Invoke();
-        sendErrorViewController.Init(exception, closeOnExit);
+        sendErrorViewController.Init(exception, exitOnClose);
+
         WindowHelper.OpenTopWindow(sendErrorViewController, null);
     }
 }

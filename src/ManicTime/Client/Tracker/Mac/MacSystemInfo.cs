@@ -9,7 +9,8 @@ public class MacSystemInfo : DotnetCoreSystemInfo
     /// Only the user name is supplied; the remaining base details are null.
     /// </summary>
     public MacSystemInfo(DateTimeOffset applicationStartTime, string[] commandLineArguments)
-        : base(applicationStartTime, commandLineArguments, Environment.UserName, null, null, (Version)null, null)
+        : base(applicationStartTime, commandLineArguments, Environment.UserName, null, null, null, null)
+
     {
     }
 }

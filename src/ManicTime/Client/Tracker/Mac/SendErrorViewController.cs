@@ -76,7 +76,8 @@ public class SendErrorViewController : NSWindowController
     private NSScrollView? tbError { get; set; }
 
     [Action("OnCancel:")]
-    private void OnCancel(NSObject a)
+    private void OnCancel(NSObject sender)
+
     {
         Window.Close();
         if (_exitOnClose)
@@ -86,7 +87,8 @@ public class SendErrorViewController : NSWindowController
     }
 
     [Action("OnSend:")]
-    private void OnSend(NSObject a)
+    private void OnSend(NSObject sender)
+
     {
         SendErrorReport().Forget();
     }
