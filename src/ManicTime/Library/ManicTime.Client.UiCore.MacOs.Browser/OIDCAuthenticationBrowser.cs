@@ -8,11 +8,10 @@ namespace ManicTime.Client.UiCore.MacOs.Browser;
 // Hands the sign-in address to openUrl and waits on the redirect address; cancelling either token gives UserCancel.
 public class OIDCAuthenticationBrowser(Action<string> openUrl, CancellationToken cancellationToken, string? email) : IBrowser
 {
-    private readonly CancellationToken _cancellationToken = cancellationToken;
-
     public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken ct = default)
     {
-        using var cts = CancellationTokenSource.CreateLinkedTokenSource(_cancellationToken, ct);
+        using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, ct)
+;
         using var listener = new HttpListener();
         listener.Prefixes.Add(options.EndUrl.TrimEnd('/') + "/");
         listener.Start();

@@ -29,7 +29,8 @@ internal class MacPreventUserIdleMonitor : IPreventIdleMonitor
                 {
                     using (assertion)
                     {
-                        if (assertion is NSNumber num && num.Int32Value == 1)
+                        if (assertion is NSNumber level && level.Int32Value == 1)
+
                         {
                             return true;
                         }
