@@ -23,7 +23,7 @@ using A = (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction
 
 public class User(ConfigurationService service)
 {
-    public ConfigurationService C = service;
+    public ConfigurationService Service = service;
     public ConfigurationSource Source;
     public CreateLicense License = CreateLicense.Trial;
     public string Password = "password";
@@ -45,39 +45,39 @@ public class Page(Func<S, Task<A>> configure, Func<S, bool> skip, Func<S, Task<S
     protected static Task<T> F<T>(T value) => Task.FromResult(value);
 }
 
-public class SourcePage(User u) : Page(s => F(u.C.ConfigureConfigurationSourceView(s)), s => s.ConfigurationSourceViewPreferences.Skip,
-    s => F(u.C.ConfirmConfigurationSourceView(s, s.ConfigurationSourceViewPreferences.PredeterminedConfigurationSource ?? u.Source))),
+public class SourcePage(User u) : Page(s => F(u.Service.ConfigureConfigurationSourceView(s)), s => s.ConfigurationSourceViewPreferences.Skip,
+    s => F(u.Service.ConfirmConfigurationSourceView(s, s.ConfigurationSourceViewPreferences.PredeterminedConfigurationSource ?? u.Source))),
     IConfigurationSourceConfigurationView;
 
-public class CloudPage(User u) : Page(s => F(u.C.ConfigureCredentialsView(s)), _ => false, _ => Refused<Task<S>>()),
+public class CloudPage(User u) : Page(s => F(u.Service.ConfigureCredentialsView(s)), _ => false, _ => Refused<Task<S>>()),
     ICloudCredentialsConfigurationView;
 
-public class ServerPage(User u, string url) : Page(s => F(u.C.ConfigureServerCredentialsView(s)),
-    s => s.ServerCredentialsViewPreferences.Skip, s => u.C.ConfirmServerCredentialsViewAsync(s, url, "user", u.Password, default)),
+public class ServerPage(User u, string url) : Page(s => F(u.Service.ConfigureServerCredentialsView(s)),
+    s => s.ServerCredentialsViewPreferences.Skip, s => u.Service.ConfirmServerCredentialsViewAsync(s, url, "user", u.Password, default)),
     IServerCredentialsConfigurationView;
 
-public class DevicePage(User u) : Page(s => u.C.ConfigureDeviceSelectionViewAsync(false, s, default),
+public class DevicePage(User u) : Page(s => u.Service.ConfigureDeviceSelectionViewAsync(false, s, default),
     s => s.DeviceSelectionViewPreferences is { ShowPrompt: null } p ? p.Skip : Refused<bool>(),
-    s => F(u.C.ConfirmDeviceSelectionView(s, false, null, s.DeviceSelectionViewPreferences))), IDeviceSelectionConfigurationView;
+    s => F(u.Service.ConfirmDeviceSelectionView(s, false, null, s.DeviceSelectionViewPreferences))), IDeviceSelectionConfigurationView;
 
-public class PublishPage(User u) : Page(s => u.C.ConfigurePublishSettingsViewAsync(s, default), s => s.PublishSettingsViewPreferences.Skip,
-    s => F(u.C.ConfirmPublishSettingsView(s, s.PublishSettingsViewPreferences.AvailableTimelines.ToArray(), true, false))),
+public class PublishPage(User u) : Page(s => u.Service.ConfigurePublishSettingsViewAsync(s, default), s => s.PublishSettingsViewPreferences.Skip,
+    s => F(u.Service.ConfirmPublishSettingsView(s, s.PublishSettingsViewPreferences.AvailableTimelines.ToArray(), true, false))),
     IPublishSettingsConfigurationView
 {
     public ConfigurationResponseAction? CustomResponseAction { get; set; }
 }
 
-public class LicensePage(User u) : Page(s => F(u.C.ConfigureLocalLicenseView(s)), s => s.LocalLicenseViewPreferences.Skip,
-    s => u.C.ConfirmLocalLicenseView(s, u.License) is (var state, null) ? F(state) : Refused<Task<S>>()),
+public class LicensePage(User u) : Page(s => F(u.Service.ConfigureLocalLicenseView(s)), s => s.LocalLicenseViewPreferences.Skip,
+    s => u.Service.ConfirmLocalLicenseView(s, u.License) is (var state, null) ? F(state) : Refused<Task<S>>()),
     ILocalLicenseConfigurationView;
 
-public class FinishPage(User u) : Page(s => u.C.ConfigureFinishConfigurationViewAsync(s, default),
+public class FinishPage(User u) : Page(s => u.Service.ConfigureFinishConfigurationViewAsync(s, default),
     s => s.FinishViewPreferences is { LicenseError: null } p ? p.Skip : Refused<bool>(), F), IFinishConfigurationView;
 
 public sealed class WizardTests(StandInServer server) : IClassFixture<StandInServer>
 {
     private (ConfigurationService Service, LicenseStore Store, GlobalAppSettings Settings) _env;
-    private ConfigurationControllerState _w;
+    private ConfigurationControllerState _wizard;
     private IConfigurationView _page;
     private User _user;
 
@@ -85,26 +85,27 @@ public sealed class WizardTests(StandInServer server) : IClassFixture<StandInSer
     private async Task Open(ConfigurationMode mode)
     {
         _env = server.Create("Test Mac");
-        using (var user = await _env.Settings.GetUpdaterAsync())
+        using (var updater = await _env.Settings.GetUpdaterAsync())
         {
             foreach (var (key, value) in new[] { ("id", "s1"), ("url", server.Url + "server"), ("credentials.userName", "user"), ("credentials.password", "password") })
-                user.Update("server." + key, value);
-            await user.CommitAsync();
+                updater.Update("server." + key, value);
+            await updater.CommitAsync();
+
         }
         if (mode != FirstRun)
             _env.Store.Save(_env.Store.Create(CreateLicense.Trial));
         var u = _user = new User(_env.Service);
         // In the shell's order.
-        _w = ConfigurationControllerState.Create(_env.Service.InitializeState(mode, default),
+        _wizard = ConfigurationControllerState.Create(_env.Service.InitializeState(mode, default),
             [() => new SourcePage(u), () => new LicensePage(u), () => new CloudPage(u), () => new DevicePage(u), () => new PublishPage(u),
                 () => new ServerPage(u, server.Url + "server"), () => new FinishPage(u)]);
     }
 
     private async Task<string> Step(ConfigurationRequestAction action = ConfigurationRequestAction.NextStep)
     {
-        (var response, _page, _w) = await _w.CurrentView.OnRequestNextStepAsync(action);
+        (var response, _page, _wizard) = await _wizard.CurrentView.OnRequestNextStepAsync(action);
         return response != ConfigurationResponseAction.Next ? $"{response}"
-            : $"{_page.GetType().Name[..^4]} {_w.ButtonConfiguration}{(_page is LicensePage ? " " + _w.State.LocalLicenseViewPreferences.Message : "")}";
+            : $"{_page.GetType().Name[..^4]} {_wizard.ButtonConfiguration}{(_page is LicensePage ? " " + _wizard.State.LocalLicenseViewPreferences.Message : "")}";
     }
 
     [Theory]
@@ -134,7 +135,7 @@ public sealed class WizardTests(StandInServer server) : IClassFixture<StandInSer
         Assert.Equal("Source NextCloseWindow, Server NextCloseWindow, Server NextCloseWindow", string.Join(", ", [await Step(), await Step(), await Step()]));
         _user.Password = "password";
         Assert.Equal("Device NextCloseWindow, Publish NextCloseWindow", string.Join(", ", [await Step(), await Step()]));
-        var (devices, publish) = (_w.State.DeviceSelectionViewPreferences, _w.State.PublishSettingsViewPreferences);
+        var (devices, publish) = (_wizard.State.DeviceSelectionViewPreferences, _wizard.State.PublishSettingsViewPreferences);
         Assert.Equal(("Office Mac", 3, true, true), (Assert.Single(devices.Environments).DisplayName, publish.AvailableTimelines.Count(),
             publish.ShowPublishScreenshots, publish.ShowTagMergeWarning));
         ((PublishPage)_page).CustomResponseAction = ConfigurationResponseAction.ShowEditServer;

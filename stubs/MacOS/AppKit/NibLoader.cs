@@ -214,10 +214,11 @@ internal static class NibLoader
 
     private static void SetOutlet(NSObject source, string property, NSObject? value)
     {
-        var apple = char.ToUpperInvariant(property[0]) + property[1..];
+        var pascalName = char.ToUpperInvariant(property[0]) + property[1..];
         for (var type = source.GetType(); type != null; type = type.BaseType)
         {
-            if ((type.GetProperty(property, Members) ?? type.GetProperty(apple, Members)) is { CanWrite: true } p)
+            if ((type.GetProperty(property, Members) ?? type.GetProperty(pascalName, Members)
+) is { CanWrite: true } p)
             {
                 p.SetValue(source, value);
                 return;
