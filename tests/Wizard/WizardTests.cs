@@ -90,7 +90,6 @@ public sealed class WizardTests(StandInServer server) : IClassFixture<StandInSer
             foreach (var (key, value) in new[] { ("id", "s1"), ("url", server.Url + "server"), ("credentials.userName", "user"), ("credentials.password", "password") })
                 updater.Update("server." + key, value);
             await updater.CommitAsync();
-
         }
         if (mode != FirstRun)
             _env.Store.Save(_env.Store.Create(CreateLicense.Trial));

@@ -193,7 +193,6 @@ namespace ManicTime.Mac
             if (!isOnTheRecord)
             {
                 _manualOffTheRecordSchedule.SetOffTheRecord(false);
-
                 _closePopupWindow!(menuItemOffTheRecordState);
                 return true;                
             }

@@ -132,7 +132,6 @@ public class SendNowViewController : NSViewController
         }
 
         _closePopupWindow(sender);
-
     }
 
     [Action("OnSendDataError:")]
@@ -146,7 +145,6 @@ public class SendNowViewController : NSViewController
             _errorService.ShowError(error);
 
         _closePopupWindow(sender);
-
     }
 
     [Action("OnSendNowClick:")]
@@ -159,7 +157,6 @@ public class SendNowViewController : NSViewController
             _serverCompleteSynchronizationService.SynchronizeServerAsync(publishServer.Id, CancellationToken.None).Forget();
 
         _closePopupWindow(sender);
-
     }
 
     [Action("OnTagSyncError:")]
@@ -171,7 +168,6 @@ public class SendNowViewController : NSViewController
             _errorService.ShowError(error);
 
         _closePopupWindow(sender);
-
     }
 
     private void ReleaseDesignerOutlets()

@@ -217,8 +217,7 @@ internal static class NibLoader
         var pascalName = char.ToUpperInvariant(property[0]) + property[1..];
         for (var type = source.GetType(); type != null; type = type.BaseType)
         {
-            if ((type.GetProperty(property, Members) ?? type.GetProperty(pascalName, Members)
-) is { CanWrite: true } p)
+            if ((type.GetProperty(property, Members) ?? type.GetProperty(pascalName, Members)) is { CanWrite: true } p)
             {
                 p.SetValue(source, value);
                 return;

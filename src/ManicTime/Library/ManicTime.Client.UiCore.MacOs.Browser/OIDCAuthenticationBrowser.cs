@@ -10,8 +10,7 @@ public class OIDCAuthenticationBrowser(Action<string> openUrl, CancellationToken
 {
     public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken ct = default)
     {
-        using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, ct)
-;
+        using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, ct);
         using var listener = new HttpListener();
         listener.Prefixes.Add(options.EndUrl.TrimEnd('/') + "/");
         listener.Start();

@@ -39,7 +39,6 @@ end tell";
     private readonly GlobalAppSettings _globalAppSettings;
 
     public AssistiveViewController(nint handle) : base(handle)
-
     {
     }
 

@@ -11,7 +11,6 @@ namespace ManicTime.Mac.ConfigurationWizard {
 	}
 	public interface IOverrideResponseAction {
 		ConfigurationResponseAction? CustomResponseAction { get; }
-
 	}
 }
 #nullable disable

@@ -545,7 +545,6 @@ namespace ManicTime.Mac.ConfigurationWizard
                         ConfigurationButtons.Hidden => ConfigurationRequestAction.Cancel,
                         ConfigurationButtons.OkHidden => ConfigurationRequestAction.NextStep,
                         _ => throw new ArgumentOutOfRangeException()
-
                     })
                 .Forget();
 

@@ -30,7 +30,6 @@ internal class MacPreventUserIdleMonitor : IPreventIdleMonitor
                     using (assertion)
                     {
                         if (assertion is NSNumber level && level.Int32Value == 1)
-
                         {
                             return true;
                         }

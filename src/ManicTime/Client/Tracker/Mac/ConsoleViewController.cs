@@ -3,7 +3,6 @@ using Foundation;
 using ManicTime.Client.ApplicationControlling;
 using Oblatix.ManicTime.Shared.ConsoleWriting;
 
-
 namespace ManicTime.Client.Tracker.Mac
 {
 	[Register("ConsoleViewController")]

@@ -54,7 +54,6 @@ public class ErrorService
         // Show the standard error dialog prompting to submit feedback
         var sendErrorViewController = _sendErrorViewController.Invoke();
         sendErrorViewController.Init(exception, exitOnClose);
-
         WindowHelper.OpenTopWindow(sendErrorViewController, null);
     }
 }

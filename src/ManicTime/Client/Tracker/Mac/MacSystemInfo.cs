@@ -10,7 +10,6 @@ public class MacSystemInfo : DotnetCoreSystemInfo
     /// </summary>
     public MacSystemInfo(DateTimeOffset applicationStartTime, string[] commandLineArguments)
         : base(applicationStartTime, commandLineArguments, Environment.UserName, null, null, null, null)
-
     {
     }
 }

@@ -77,7 +77,6 @@ public class SendErrorViewController : NSWindowController
 
     [Action("OnCancel:")]
     private void OnCancel(NSObject sender)
-
     {
         Window.Close();
         if (_exitOnClose)
@@ -88,7 +87,6 @@ public class SendErrorViewController : NSWindowController
 
     [Action("OnSend:")]
     private void OnSend(NSObject sender)
-
     {
         SendErrorReport().Forget();
     }

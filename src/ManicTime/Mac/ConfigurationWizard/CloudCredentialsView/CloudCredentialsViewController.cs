@@ -288,8 +288,7 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
             {
                 // Enter and Exit both run on the main thread, because a monitor must be released
                 // by the thread that acquired it.
-                Monitor.
-Enter(_invocationCancellationSyncRoot);
+                Monitor.Enter(_invocationCancellationSyncRoot);
             });
 
             var cancellationTokenSource = _invocationCancellationTokenSource = new CancellationTokenSource();
@@ -304,8 +303,7 @@ Enter(_invocationCancellationSyncRoot);
 
                 InvokeOnMainThread(() =>
                 {
-                    Monitor.
-Exit(_invocationCancellationSyncRoot);
+                    Monitor.Exit(_invocationCancellationSyncRoot);
                 });
             });
         }

@@ -189,7 +189,6 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             // is skipped or because "new device" is chosen.
             var environmentId = _preferences.Skip || IsPublishAsNewDeviceSelected() ? null : _selectedEnvironmentId;
             var configurationState = _configurationService.ConfirmDeviceSelectionView(state, _acknowledgeTakeoverOnConfirmPrompt, environmentId, _preferences);
-
             // Cleared once passed on, so the next confirmation asks again.
             _acknowledgeTakeoverOnConfirmPrompt = false;
             if (configurationState.DeviceSelectionViewPreferences.ShowTakeoverPromptOnConfirm)

@@ -45,13 +45,11 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             // These identifiers must match the column names created in TableSetup.
             if (tableColumn!.Identifier == "device")
             {
-                cell.StringValue = this
-[row]!.DeviceDisplay;
+                cell.StringValue = this[row]!.DeviceDisplay;
             }
             else if (tableColumn!.Identifier == "lastUpdated")
             {
-                cell.StringValue = this
-[row]!.LastUpdateDisplay;
+                cell.StringValue = this[row]!.LastUpdateDisplay;
             }
 
             cell.Cell!.Wraps = false;

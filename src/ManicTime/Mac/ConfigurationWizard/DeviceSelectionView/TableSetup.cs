@@ -22,16 +22,12 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             var deviceColumn = new NSTableColumn("device");
             deviceColumn.HeaderCell.StringValue = "Device";
             deviceColumn.Width = 140;
-            var lastUpdatedColumn
- = new NSTableColumn("lastUpdated");
-            lastUpdatedColumn
-.HeaderCell.StringValue = "Last updated";
-            lastUpdatedColumn
-.Width = 220;
+            var lastUpdatedColumn = new NSTableColumn("lastUpdated");
+            lastUpdatedColumn.HeaderCell.StringValue = "Last updated";
+            lastUpdatedColumn.Width = 220;
 
             _tableView.AddColumn(deviceColumn);
-            _tableView.AddColumn(lastUpdatedColumn
-);
+            _tableView.AddColumn(lastUpdatedColumn);
 
             var tableDelegate = new TableDelegate(items);
             _tableView.Delegate = tableDelegate;

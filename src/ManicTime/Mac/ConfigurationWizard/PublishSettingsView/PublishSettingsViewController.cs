@@ -223,7 +223,6 @@ public class PublishSettingsViewController :
         {
             CustomResponseAction = ConfigurationResponseAction.ShowEditServer;
             cancelButton.PerformClick(this);
-
         });
     }
 

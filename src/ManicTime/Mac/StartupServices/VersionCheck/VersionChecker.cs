@@ -29,22 +29,18 @@ public class VersionChecker
 
     public async Task<VersionDetails?> CheckForNewVersionAsync(CancellationToken cancellationToken)
     {
-        var latestVersionDetails
- = await _versionServiceClient.GetLatestVersionNumberAsync("ManicTime/Client/Mac", System.Globalization.CultureInfo.CurrentCulture.Name, isBeta: false, cancellationToken).ConfigureAwait(false);
+        var latestVersionDetails = await _versionServiceClient.GetLatestVersionNumberAsync("ManicTime/Client/Mac", System.Globalization.CultureInfo.CurrentCulture.Name, isBeta: false, cancellationToken).ConfigureAwait(false);
 
         // Only a strictly newer version updates state; an older or equal reply leaves earlier
         // details in place.
-        if (NewerVersionAvailable(latestVersionDetails
-))
+        if (NewerVersionAvailable(latestVersionDetails))
         {
-            NewVersionDetails = latestVersionDetails
-;
+            NewVersionDetails = latestVersionDetails;
             _versionUpdateAvailableSubject.OnNext(new VersionUpdateAvailable(NewVersionDetails));
         }
 
         // Returns the service reply even when it is not newer, so callers see what was fetched.
-        return latestVersionDetails
-;
+        return latestVersionDetails;
     }
 
     private bool NewerVersionAvailable(VersionDetails? versionDetails)
